@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using System.Xml;
+
+using Halfling.Serialization;
+
+namespace Halfling.Serialization.Custom
+{
+	/// <summary>
+	/// Handles ushort values as two raw bytes in binary and as decimal text elsewhere.
+	/// </summary>
+	public class CSD_UInt16 : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	{
+		private CSD_UInt16() {}
+		
+		public static readonly CSD_UInt16 Instance = new CSD_UInt16();
+		
+		public bool CanSerialize(Serializer s, Type type) { return (type == typeof(ushort)); }
+		
+		public void Serialize (Serializer s, System.IO.BinaryWriter stream, object obj, Type type, ProgressTracker progressTracker)
+		{
+			stream.Write((ushort)obj);
+		}
+		
+		public void Serialize (Serializer s, XmlNode node, object obj, Type type, ProgressTracker progressTracker)
+		{
+			// The text is written with the current culture but read back with the invariant
+			// culture.
+			node.InnerXml = ((ushort)obj).ToString();
+		}
+		
+		public void Serialize (Serializer s, TreeData.INode node, object obj, Type type, ProgressTracker progressTracker)
+		{
+			TreeData.Field.Replace(node, ((ushort)obj).ToString());
+		}
+
+		public bool CanDeserialize (Serializer s, Type type) { return (type == typeof(ushort)); }
+		
+		public object Deserialize (Serializer s, System.IO.BinaryReader stream, Type type, ProgressTracker progressTracker)
+		{
+			return stream.ReadUInt16();
+		}
+		
+		public object Deserialize (Serializer s, XmlNode node, Type type, ProgressTracker progressTracker)
+		{
+			// Negative values, or values above 65535, throw OverflowException.
+			return ushort.Parse(node.InnerXml.Trim(), System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+		}
+		
+		public object Deserialize (Serializer s, Halfling.TreeData.INode node, Type type, ProgressTracker progressTracker)
+		{
+			// Only Field nodes are accepted. The value is not trimmed.
+			if (node is TreeData.Field) return ushort.Parse(((TreeData.Field)node).Value, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+			else throw new DeserializeException("Cannot read ushort from non-Field node at path \"" + node.FullPath + "\".");
+		}
+	}
+}
