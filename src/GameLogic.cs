@@ -197,6 +197,12 @@ public partial class GameLogic : OrderedBehavior
 		// Hard code in some fixes
 		ship.UpdateAllegianceColors();
 
+		// People standing on a part when the ship starts take its order.
+		foreach (Person person in ship.People)
+		{
+			person.StartPeople();
+		}
+
 		// Send ship to clients
 		if (Network.connections.Length > 0)
 		{

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Halfling;
-using Halfling.Math;
 using Halfling.TreeData;
 using Halfling.Serialization;
 

@@ -52,13 +52,18 @@ namespace Halfling.Pathfinding
             _pathfinder = pathfinder;
         }
 
-        public IPath<ColRow> FindShortestPath(ColRow start, ColRow end)
+        public bool DidReachMaxIterations { get; private set; }
+
+        public IPath<ColRow> FindShortestPath(ColRow start, ColRow end, int maxIterations = int.MaxValue)
         {
+            DidReachMaxIterations = false;
             // Cells in different regions cannot connect, so the costlier pathfinder is skipped and
             // null is returned.
             if (!CheckPathExists(start, end)) { return null; }
 
-            return _pathfinder.FindShortestPath(start, end);
+            IPath<ColRow> path = _pathfinder.FindShortestPath(start, end, maxIterations);
+            DidReachMaxIterations = _pathfinder.DidReachMaxIterations;
+            return path;
         }
 
         public bool CheckPathExists(ColRow start, ColRow end)

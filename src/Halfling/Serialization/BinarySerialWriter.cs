@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using System.Xml.Serialization;
-
-using UnityEngine;
 
 namespace Halfling.Serialization
 {

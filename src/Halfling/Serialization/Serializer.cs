@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Halfling.TreeData;
 using Halfling.Serialization.Custom;
-using Halfling.IO;
 using System.Collections;
-using Halfling.Utilities;
 using System.Reflection.Emit;
 
 namespace Halfling.Serialization {
@@ -43,7 +41,7 @@ namespace Halfling.Serialization {
       /// <param name="stream">The SerialWriter recieving the sterilized bits and pieces.</param>
       /// <param name="progressTracker">ProgressTracker used to track serialization progress.</param>
       public void Serialize(Serializer s, Halfling.Serialization.SerialWriter stream, ProgressTracker progressTracker) {
-         s.GenericSerialize(stream, "Type", this.obj.GetType());
+         s.GenericSerialize(stream, "Type", (object)this.obj.GetType());
          s.GenericSerialize(stream, "Data", this.obj);
       }
 

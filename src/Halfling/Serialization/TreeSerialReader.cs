@@ -4,7 +4,6 @@
  * methods, so every read starts from that same node.
  */
 using System;
-using Halfling.Config.Types;
 using Halfling.TreeData;
 
 namespace Halfling.Serialization

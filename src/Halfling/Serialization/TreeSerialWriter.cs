@@ -4,7 +4,6 @@
  * own path argument, a separate value, to the Serializer's tree methods.
  */
 using System;
-using Halfling.Config.Types;
 using Halfling.TreeData;
 
 namespace Halfling.Serialization

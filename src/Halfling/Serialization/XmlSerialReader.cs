@@ -4,7 +4,6 @@
  * kept from construction.
  */
 using System;
-using Halfling.Config.Types;
 using Halfling.TreeData;
 using System.Xml;
 

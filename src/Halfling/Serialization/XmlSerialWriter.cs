@@ -4,7 +4,6 @@
  * call's path.
  */
 using System;
-using Halfling.Config.Types;
 using Halfling.TreeData;
 using System.Xml;
 

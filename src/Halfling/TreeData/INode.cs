@@ -4,9 +4,8 @@ namespace Halfling.TreeData
     public interface INode
     {
         /// <summary>Gets the parent of this node.</summary>
-        /// <value>Null if the node is either not attatched or attatched
-        /// directly to a <b>TreeFile</b>, otherwise the parent of the
-        /// node.</value>
+        /// <value>Null if the node is not attatched, otherwise the parent
+        /// of the node.</value>
         Parent Parent { get; }
 
         /// <summary>Gets the file root of this node (i.e. the

@@ -12,7 +12,7 @@ namespace Halfling.TreeData
     public static class Validator
     {
         private static readonly Regex pathRE = new Regex(@"^\s*&?\s*([a-zA-Z0-9_-_]+|\^|~|\.|\.\.|<(.*)>|#)?\s*(/\s*([a-zA-Z0-9_-_]+|\^|\.\.|#)\s*)*/?\s*$");
-        private static readonly char[] invalidFilePathChars = Path.GetInvalidPathChars();
+        private static readonly char[] invalidFilePathChars = System.IO.Path.GetInvalidPathChars();
 
         public static bool ValidatePath(string path)
         {

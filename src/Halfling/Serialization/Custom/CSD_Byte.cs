@@ -10,7 +10,7 @@ namespace Halfling.Serialization.Custom
 	/// <summary>
 	/// Handles byte values as one raw byte in binary and as decimal text in XML and tree data.
 	/// </summary>
-	public class CSD_Byte : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	public class CSD_Byte : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer
 	{
 		private CSD_Byte() {}
 		

@@ -10,7 +10,7 @@ namespace Halfling.Serialization.Custom
 	/// Handles char values. Binary uses the writer's text encoding, while text formats store the
 	/// character's numeric code.
 	/// </summary>
-	public class CSD_Char : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	public class CSD_Char : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer
 	{
 		private CSD_Char() {}
 		

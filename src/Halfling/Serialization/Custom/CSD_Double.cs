@@ -11,7 +11,7 @@ namespace Halfling.Serialization.Custom
 	/// Handles double values. Text formats use the invariant culture and accept a trailing percent
 	/// sign.
 	/// </summary>
-	public class CSD_Double : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	public class CSD_Double : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer
 	{
 		private CSD_Double() {}
 		

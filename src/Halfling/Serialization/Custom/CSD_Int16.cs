@@ -9,7 +9,7 @@ namespace Halfling.Serialization.Custom
 	/// <summary>
 	/// Handles short values as two raw bytes in binary and as decimal text elsewhere.
 	/// </summary>
-	public class CSD_Int16 : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	public class CSD_Int16 : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer
 	{
 		private CSD_Int16() {}
 		

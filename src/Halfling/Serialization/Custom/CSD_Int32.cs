@@ -9,7 +9,7 @@ namespace Halfling.Serialization.Custom
 	/// <summary>
 	/// Handles int values as four raw bytes in binary and as decimal text elsewhere.
 	/// </summary>
-	public class CSD_Int32 : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	public class CSD_Int32 : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer
 	{
 		private CSD_Int32() {}
 		

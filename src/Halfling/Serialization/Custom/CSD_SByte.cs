@@ -9,7 +9,7 @@ namespace Halfling.Serialization.Custom
 	/// <summary>
 	/// Handles sbyte values as one raw byte in binary and as decimal text elsewhere.
 	/// </summary>
-	public class CSD_SByte : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	public class CSD_SByte : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer
 	{
 		private CSD_SByte() {}
 		

@@ -9,7 +9,7 @@ namespace Halfling.Serialization.Custom
 	/// <summary>
 	/// Handles strings in all three formats.
 	/// </summary>
-	public class CSD_String : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	public class CSD_String : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer
 	{
 		private CSD_String() {}
 		

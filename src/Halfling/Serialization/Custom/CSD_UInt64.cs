@@ -9,7 +9,7 @@ namespace Halfling.Serialization.Custom
 	/// <summary>
 	/// Handles ulong values as eight raw bytes in binary and as decimal text elsewhere.
 	/// </summary>
-	public class CSD_UInt64 : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer
+	public class CSD_UInt64 : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer
 	{
 		private CSD_UInt64() {}
 		

@@ -6,7 +6,7 @@ using System.Xml;
 using System.Reflection;
 
 namespace Halfling.Serialization.Custom {
-   public class CSD_Decimal : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer {
+   public class CSD_Decimal : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer {
       private CSD_Decimal() { }
 
       public static readonly CSD_Decimal Instance = new CSD_Decimal();
@@ -85,7 +85,7 @@ namespace Halfling.Serialization.Custom {
       #endregion
    }
 
-   public class CSD_Boolean : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer {
+   public class CSD_Boolean : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer {
       private CSD_Boolean() { }
 
       public static readonly CSD_Boolean Instance = new CSD_Boolean();
@@ -160,7 +160,7 @@ namespace Halfling.Serialization.Custom {
       }
    }
 
-   public class CSD_Enum : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer {
+   public class CSD_Enum : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer {
       private CSD_Enum() { }
 
       public static readonly CSD_Enum Instance = new CSD_Enum();
@@ -272,7 +272,7 @@ namespace Halfling.Serialization.Custom {
       #endregion
    }
 
-   public partial class CSD_Array : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer {
+   public partial class CSD_Array : IBinarySerializer, IXmlSerializer, ITreeSerializer, IBinaryDeserializer, IXmlDeserializer, ITreeDeserializer, ISerializer, IDeserializer {
       private CSD_Array() { }
 
       public static readonly CSD_Array Instance = new CSD_Array();

@@ -1,0 +1,61 @@
+/*
+ * A placeholder item in a list, written as a question mark, whitespace and an optional comma.
+ */
+using System;
+using System.IO;
+
+namespace Halfling.TreeData
+{
+	/// <summary>
+	///  An unassigned item within a list
+	/// </summary>
+	public class ListedDummy : Dummy, IListedNode, IListedNodeEx
+	{
+		private List parent;
+		private Token insignificant1;
+		private Token comma;
+
+		internal ListedDummy(List parent, Tokenizer tok, out Token out1, out Token out2)
+			: base(parent)
+		{
+			this.parent = parent;
+			ChildCollection.readTerminator(tok, ",", out insignificant1, out comma, out out1, out out2);
+		}
+
+		bool IListedNodeEx.HasTerminatingComma
+		{
+			get { return comma == ","; }
+			set { comma = value ? "," : string.Empty; }
+		}
+
+		public override string GetDefiningText()
+		{
+			return "?" + (string)insignificant1 + (string)comma;
+		}
+
+		public override string GetSignificantText()
+		{
+			return "?" + (string)comma;
+		}
+
+		public override void WriteTo(TextWriter stream)
+		{
+			stream.Write(this.GetDefiningText());
+		}
+
+		public override void Format(IFormatter formatter)
+		{
+			bool hasComma = comma == ",";
+			formatter.Format(this, ref insignificant1, ref hasComma);
+			comma = hasComma ? "," : string.Empty;
+		}
+
+		public List Parent { get { return parent; } }
+
+		internal override void setParent(Parent parent)
+		{
+			base.setParent(parent);
+			this.parent = (List)parent;
+		}
+	}
+}
