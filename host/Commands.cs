@@ -76,6 +76,8 @@ public class Commands
 					Frames(2);
 					break;
 				case "text":
+					if (!GUI.Drawn.Any(c => c.Enabled && c.Text == words[1]))
+						_out.WriteLine("no enabled control \"" + words[1] + "\" on screen");
 					GUI.QueueText(words[1], words[2]);
 					Frames(2);
 					break;

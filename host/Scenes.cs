@@ -16,19 +16,20 @@ public static class Scenes
 	public static ShipPart Cockpit, Corridor, Thruster, BulletTurret, BeamTurret, AmmoBay, RepairBay;
 
 	public static ShipManager EmptyShip;
-	public static Person Person;
-	public static Rigidbody DeadPerson;
-	public static Bullet Bullet;
-	public static Beam Beam;
-	public static Asteroid Asteroid;
-	public static Transform MoveTo;
-	public static Transform MoveShadow;
+
+	private static Person Person;
+	private static Rigidbody DeadPerson;
+	private static Bullet Bullet;
+	private static Beam Beam;
+	private static Asteroid Asteroid;
+	private static Transform MoveTo;
+	private static Transform MoveShadow;
 
 	/// <summary>
-	/// Spawn points of players 0 and 1 in the game scene.
+	/// Spawn point of player 0 in the game scene; player 1's is 25 units to its right.
 	/// </summary>
 	public static readonly Vector3 SpawnPoint0 = new Vector3(0, 0, 0);
-	public static readonly Vector3 SpawnPoint1 = new Vector3(25, 0, 0);
+	private static readonly Vector3 SpawnPoint1 = new Vector3(25, 0, 0);
 
 	/// <summary>
 	/// Registers the input table, the prefabs and the three scenes with the engine stand-in (once).

@@ -318,7 +318,7 @@ public class PlayerInput : ShipPartComponent
 			Vector2 globalPos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
 			// Selection is in the ship's local space, so the box turns with the ship and matches
 			// part Rects.
-			Vector2 selPoint = transform.InverseTransformPoint(globalPos);
+			Vector2 selPoint = Ship.transform.InverseTransformPoint(globalPos);
 
 			// Only a press outside the UI starts a box. Holding the button after a UI press
 			// selects nothing.
@@ -354,7 +354,7 @@ public class PlayerInput : ShipPartComponent
 		if (click)
 		{
 			Vector2 globalPos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
-			Vector2 selPoint = transform.InverseTransformPoint(globalPos);
+			Vector2 selPoint = Ship.transform.InverseTransformPoint(globalPos);
 
 			if (clickDown && !GameUI.Current.IsMouseOver)
 				_selectionStartPoint = selPoint;
@@ -582,7 +582,7 @@ public class PlayerInput : ShipPartComponent
 			GL.PushMatrix();
 			GL.LoadProjectionMatrix(Camera.current.projectionMatrix);
 			// Drawing in ship-local space, matching the coordinates used for _selectionRect.
-			GL.modelview = Camera.current.worldToCameraMatrix * transform.localToWorldMatrix;
+			GL.modelview = Camera.current.worldToCameraMatrix * Ship.transform.localToWorldMatrix;
 
 			fill.SetPass(0);
 			GL.Begin(GL.QUADS);
@@ -644,11 +644,11 @@ public class PlayerInput : ShipPartComponent
 	private void DrawCursorCrosshair(Material crosshairMaterial)
 	{
 		Vector2 globalPos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
-		Vector2 selPoint = transform.InverseTransformPoint(globalPos);
+		Vector2 selPoint = Ship.transform.InverseTransformPoint(globalPos);
 
 		GL.PushMatrix();
 		GL.LoadProjectionMatrix(Camera.current.projectionMatrix);
-		GL.modelview = Camera.current.worldToCameraMatrix * transform.localToWorldMatrix;
+		GL.modelview = Camera.current.worldToCameraMatrix * Ship.transform.localToWorldMatrix;
 
 		crosshairMaterial.SetPass(0);
 		GL.Begin(GL.LINES);

@@ -92,10 +92,11 @@ public class ShipTests
 	[Fact]
 	public void AmmoBayCrewCarriesAmmoToAGunThatHasFired()
 	{
-		var ship = GameShip((Scenes.Cockpit, 0, 0, 0), (Scenes.Corridor, 1, 0, 0), (Scenes.AmmoBay, 2, 0, 0), (Scenes.BulletTurret, 3, 0, 0));
-		var bay = ship.Parts.GetPartAt(2, 0);
-		var gun = ship.Parts.GetPartAt(3, 0);
-		Crew(ship, 1, 0, gun.GetContextOrder());
+		// The gun's crew stands on it, so the gun is crewed before the bay can supply it.
+		var ship = GameShip((Scenes.Cockpit, 0, 0, 0), (Scenes.Corridor, 1, 0, 0), (Scenes.BulletTurret, 2, 0, 0), (Scenes.AmmoBay, 3, 0, 0));
+		var gun = ship.Parts.GetPartAt(2, 0);
+		var bay = ship.Parts.GetPartAt(3, 0);
+		Crew(ship, 2, 0, gun.GetContextOrder());
 		Crew(ship, 1, 0, bay.GetContextOrder());
 		Crew(ship, 1, 0, new AmmoSupplyOrder(bay));
 		gun.CurAmmo = 4;

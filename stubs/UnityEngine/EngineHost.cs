@@ -68,7 +68,11 @@ namespace UnityEngine
 					Activate(go);
 		}
 
-		/// <summary>Runs one frame: fixed steps and physics, Start, Update, LateUpdate, camera rendering, OnGUI, input, destroys, a level load.</summary>
+		/// <summary>
+		/// Runs one frame: Start, a fixed step (FixedUpdate, physics), Start, Update, LateUpdate, destroys
+		/// asked for so far (Unity destroys after the update loop, before rendering), camera rendering,
+		/// OnGUI, input, destroys asked for since, a level load.
+		/// </summary>
 		public static void RunFrame()
 		{
 			Time.time = FrameCount * Time.deltaTime;
@@ -79,12 +83,11 @@ namespace UnityEngine
 			StartPending();
 			CallAll("Update");
 			CallAll("LateUpdate");
+			DestroyPending();
 			Render();
 			GUI.RunGUI(delegate { CallAll("OnGUI"); });
 			Input.EndFrame();
-			for (int i = 0; i < pendingDestroy.Count; i++)
-				Object.DestroyImmediate(pendingDestroy[i]);
-			pendingDestroy.Clear();
+			DestroyPending();
 			FrameCount++;
 			if (pendingLevel != null)
 			{
@@ -92,6 +95,14 @@ namespace UnityEngine
 				pendingLevel = null;
 				LoadLevelNow(level);
 			}
+		}
+
+		/// <summary>Destroys the objects Destroy was called on, also those destroyed by their OnDestroy.</summary>
+		static void DestroyPending()
+		{
+			for (int i = 0; i < pendingDestroy.Count; i++)
+				Object.DestroyImmediate(pendingDestroy[i]);
+			pendingDestroy.Clear();
 		}
 
 		/// <summary>Whether a GameObject gets lifecycle calls now: in the scene, not an asset, and no scene is being built.</summary>

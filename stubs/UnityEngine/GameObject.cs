@@ -68,7 +68,6 @@ namespace UnityEngine
 				child.gameObject.SetActiveRecursively(state);
 		}
 
-
 		internal void Attach(Component c)
 		{
 			c.attachedTo = this;
@@ -78,7 +77,7 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
 		/// <summary>Adds a new component of the type (and the components it requires), running Awake and OnEnable when live.</summary>
-		public Component AddComponent(Type componentType)
+		internal Component AddComponent(Type componentType)
 		{
 			foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new Type[] { r.m_Type0, r.m_Type1, r.m_Type2 })
@@ -93,7 +92,7 @@ namespace UnityEngine
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
 
 		/// <summary>The first component of the type on this object, or null.</summary>
-		public Component GetComponent(Type type)
+		internal Component GetComponent(Type type)
 		{
 			foreach (Component c in components)
 				if (!c.destroyed && type.IsInstanceOfType(c))
@@ -104,7 +103,7 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
 
 		/// <summary>The first component of the type on this active object or an active descendant, depth first.</summary>
-		public Component GetComponentInChildren(Type type)
+		internal Component GetComponentInChildren(Type type)
 		{
 			if (activeFlag)
 			{
@@ -123,7 +122,7 @@ namespace UnityEngine
 
 		public T[] GetComponents<T>() where T : Component { return Array.ConvertAll(GetComponents(typeof(T)), c => (T)c); }
 
-		public Component[] GetComponents(Type type)
+		internal Component[] GetComponents(Type type)
 		{
 			List<Component> found = new List<Component>();
 			foreach (Component c in components)
