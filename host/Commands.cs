@@ -64,10 +64,8 @@ public class Commands
 					Frames(1);
 					break;
 				case "drag":
-					Drag(Button(words[1]), new Vector3(Num(words[2]), Num(words[3]), 0), new Vector3(Num(words[4]), Num(words[5]), 0), false);
-					break;
 				case "wdrag":
-					Drag(Button(words[1]), new Vector3(Num(words[2]), Num(words[3]), 0), new Vector3(Num(words[4]), Num(words[5]), 0), true);
+					Drag(Button(words[1]), new Vector3(Num(words[2]), Num(words[3]), 0), new Vector3(Num(words[4]), Num(words[5]), 0), words[0] == "wdrag");
 					break;
 				case "button":
 					if (!GUI.Drawn.Any(c => c.Enabled && c.Text == rest))
@@ -99,9 +97,6 @@ public class Commands
 		return true;
 	}
 
-	/// <summary>
-	/// Runs <paramref name="count"/> frames.
-	/// </summary>
 	public void Frames(int count)
 	{
 		for (int i = 0; i < count; ++i)

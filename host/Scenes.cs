@@ -105,6 +105,18 @@ public static class Scenes
 		return ren;
 	}
 
+	/// <summary>
+	/// A round body that moves in the XY plane without gravity.
+	/// </summary>
+	private static Rigidbody AddBody(GameObject go, float radius)
+	{
+		var body = go.AddComponent<Rigidbody>();
+		body.useGravity = false;
+		body.constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
+		go.AddComponent<SphereCollider>().radius = radius;
+		return body;
+	}
+
 	private static DamageInfo Damage(int operational, int structural)
 	{
 		var info = new DamageInfo();
@@ -142,10 +154,7 @@ public static class Scenes
 			go.AddComponent<NetworkView>();
 			go.AddComponent<DeadPerson>();
 			AddRenderer(go, "Dead Person");
-			var body = go.AddComponent<Rigidbody>();
-			body.useGravity = false;
-			body.constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
-			go.AddComponent<SphereCollider>().radius = 0.5f;
+			AddBody(go, 0.5f);
 			return go;
 		}).GetComponent<Rigidbody>();
 
@@ -183,10 +192,7 @@ public static class Scenes
 			bullet.PenetratingOperationalPart = Damage(10, 10);
 			bullet.FinishedPenetrating = Damage(10, 10);
 			AddRenderer(go, "Bullet");
-			var body = go.AddComponent<Rigidbody>();
-			body.useGravity = false;
-			body.constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
-			go.AddComponent<SphereCollider>().radius = 0.1f;
+			AddBody(go, 0.1f);
 			return go;
 		}).GetComponent<Bullet>();
 
@@ -248,37 +254,19 @@ public static class Scenes
 
 		BulletTurret = Part("Bullet Turret", 60, (go, part) =>
 		{
-			part.MinCrew = 1;
-			part.PeopleToSpawn = 1;
-			part.MaxAmmo = 10;
-			part.IsSelectable = true;
 			part.Description = "Fires bullets at enemies in range.";
-			var turretGo = Child(go, "Turret", new Vector3(0, 0, -0.1f));
-			turretGo.AddComponent<NetworkView>();
-			AddRenderer(turretGo, "Bullet Turret Barrel");
-			var turret = turretGo.AddComponent<BulletTurret>();
-			turret.Part = part;
-			turret.TargetLine = Mat("Target Line");
+			var turret = AddTurret<BulletTurret>(go, part, "Bullet Turret Barrel");
 			turret.BulletPrefab = Bullet;
-			turret.BulletSpawn = Child(turretGo, "Bullet Spawn", new Vector3(0.8f, 0, 0)).transform;
+			turret.BulletSpawn = Child(turret.gameObject, "Bullet Spawn", new Vector3(0.8f, 0, 0)).transform;
 		});
 
 		BeamTurret = Part("Beam Turret", 80, (go, part) =>
 		{
-			part.MinCrew = 1;
-			part.PeopleToSpawn = 1;
-			part.MaxAmmo = 10;
-			part.IsSelectable = true;
 			part.Description = "Burns enemies in range with a beam.";
-			var turretGo = Child(go, "Turret", new Vector3(0, 0, -0.1f));
-			turretGo.AddComponent<NetworkView>();
-			AddRenderer(turretGo, "Beam Turret Barrel");
-			var turret = turretGo.AddComponent<BeamTurret>();
-			turret.Part = part;
-			turret.TargetLine = Mat("Target Line");
+			var turret = AddTurret<BeamTurret>(go, part, "Beam Turret Barrel");
 			turret.BeamPrefab = Beam;
 			// The beam runs along its parent's up; the turret aims along its own x.
-			var beamParent = Child(turretGo, "Beam Parent", new Vector3(0.5f, 0, 0));
+			var beamParent = Child(turret.gameObject, "Beam Parent", new Vector3(0.5f, 0, 0));
 			beamParent.transform.localEulerAngles = new Vector3(0, 0, -90);
 			turret.BeamParent = beamParent.transform;
 		});
@@ -343,6 +331,24 @@ public static class Scenes
 	}
 
 	/// <summary>
+	/// A crewed turret part's turret: a child with its barrel and the turret component.
+	/// </summary>
+	private static T AddTurret<T>(GameObject go, ShipPart part, string barrelName) where T : TurretBase
+	{
+		part.MinCrew = 1;
+		part.PeopleToSpawn = 1;
+		part.MaxAmmo = 10;
+		part.IsSelectable = true;
+		var turretGo = Child(go, "Turret", new Vector3(0, 0, -0.1f));
+		turretGo.AddComponent<NetworkView>();
+		AddRenderer(turretGo, barrelName);
+		var turret = turretGo.AddComponent<T>();
+		turret.Part = part;
+		turret.TargetLine = Mat("Target Line");
+		return turret;
+	}
+
+	/// <summary>
 	/// An asteroid; scene asteroids start inactive (<paramref name="active"/> false) until the
 	/// field is activated.
 	/// </summary>
@@ -354,12 +360,8 @@ public static class Scenes
 		go.AddComponent<NetworkView>();
 		go.AddComponent<Asteroid>();
 		AddRenderer(go, "Asteroid");
-		var body = go.AddComponent<Rigidbody>();
 		// Heavy enough that a ship flying into it takes damage.
-		body.mass = 100;
-		body.useGravity = false;
-		body.constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
-		go.AddComponent<SphereCollider>().radius = 0.5f;
+		AddBody(go, 0.5f).mass = 100;
 		return go;
 	}
 
@@ -403,20 +405,14 @@ public static class Scenes
 	{
 		var background = SceneObject("Background Camera", go =>
 		{
-			go.transform.position = new Vector3(0, 0, -10);
-			var cam = go.AddComponent<Camera>();
-			cam.orthographic = true;
-			cam.orthographicSize = 10;
+			AddCamera(go);
 			go.AddComponent<BackgroundRenderer>().Background = Mat("Background");
 		});
 
 		SceneObject("Main Camera", go =>
 		{
 			go.tag = "MainCamera";
-			go.transform.position = new Vector3(0, 0, -10);
-			var cam = go.AddComponent<Camera>();
-			cam.orthographic = true;
-			cam.orthographicSize = 10;
+			AddCamera(go);
 			go.AddComponent<CameraController>().BackgroundCamera = background.GetComponent<Camera>();
 			var grid = go.AddComponent<GridRenderer>();
 			grid.LineMaterial = Mat("Grid Line");
@@ -425,16 +421,24 @@ public static class Scenes
 		});
 	}
 
+	/// <summary>
+	/// An orthographic camera at z = -10 that shows 10 units above and below its centre.
+	/// </summary>
+	private static void AddCamera(GameObject go)
+	{
+		go.transform.position = new Vector3(0, 0, -10);
+		var cam = go.AddComponent<Camera>();
+		cam.orthographic = true;
+		cam.orthographicSize = 10;
+	}
+
 	private static void BuildMainMenu()
 	{
 		AddController();
 		SceneObject("Main Camera", go =>
 		{
 			go.tag = "MainCamera";
-			go.transform.position = new Vector3(0, 0, -10);
-			var cam = go.AddComponent<Camera>();
-			cam.orthographic = true;
-			cam.orthographicSize = 10;
+			AddCamera(go);
 		});
 		SceneObject("Main Menu", go => go.AddComponent<MainMenuUI>());
 	}

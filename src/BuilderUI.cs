@@ -134,7 +134,7 @@ public class BuilderUI : UIBase
             ShipPart partToSpawnOn = ui.Ship.Parts.GetPartAt(_partColRow);
             // Which person goes is the first in the list, not a specific one, so undo restores the
             // count of people, not a particular person.
-            Destroy(partToSpawnOn.CurrentPeople.First().gameObject);
+            DestroyImmediate(partToSpawnOn.CurrentPeople.First().gameObject);
             return new AddPersonAction(_partColRow);
         }
     }
@@ -644,7 +644,7 @@ public class BuilderUI : UIBase
         {
             // The shortcuts are skipped in the editor, where ctrl-z and ctrl-y are handled by the
             // editor itself.
-            if (Util.ControlKey && Input.GetKeyDown(KeyCode.Z) && this._undoStack.Count > 0)
+            if (Util.ControlKey && !Util.ShiftKey && Input.GetKeyDown(KeyCode.Z) && this._undoStack.Count > 0)
             {
                 this.Undo();
             }

@@ -9,12 +9,6 @@ using Halfling.Geometry.Dim2;
 
 [AddComponentMenu("Ship/Collider Manager")]
 public class ColliderManager : ShipComponent {
-
-	/// <summary>
-	/// The layer of allegiance 0; allegiances 0 to 3 use this layer and the three after it.
-	/// </summary>
-	private const int FirstAllegianceLayer = 28;
-
 	private readonly List<CombinedPartCollider> _colliders = new List<CombinedPartCollider>();
 
 	public void OnEnable1() {
@@ -70,7 +64,7 @@ public class ColliderManager : ShipComponent {
 
 	private void AddCollider(IntRect rect) {
 		var go = new GameObject("Combined Part Collider");
-		go.layer = FirstAllegianceLayer + Ship.Allegiance;
+		go.layer = Layers.FirstAllegianceLayer + Ship.Allegiance;
 		go.transform.parent = transform;
 		go.transform.position = Ship.transform.TransformPoint(new Vector3(rect.X + rect.Width / 2f, rect.Y + rect.Height / 2f, 0f));
 		go.transform.rotation = Ship.transform.rotation;

@@ -7,7 +7,7 @@ public static class Layers
 	/// <summary>
 	/// Layer of allegiance 0; allegiance n uses the layer n above it.
 	/// </summary>
-	private const int FirstAllegianceLayer = 28;
+	public const int FirstAllegianceLayer = 28;
 
 	/// <summary>
 	/// Mask of every allegiance layer (28 to 31).

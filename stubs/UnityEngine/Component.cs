@@ -1,5 +1,4 @@
 // A stand-in for the Unity engine: components, behaviours and scripts.
-using System;
 
 namespace UnityEngine
 {
@@ -46,22 +45,10 @@ namespace UnityEngine
 	{
 		internal bool enabledFlag = true;
 
-		/// <summary>Enabled behaviours get updated; switching runs OnEnable or OnDisable on a live, active object.</summary>
+		/// <summary>Enabled behaviours get updated.</summary>
 		public bool enabled
 		{
 			get { return enabledFlag; }
-			set
-			{
-				if (enabledFlag == value)
-					return;
-				enabledFlag = value;
-				if (!EngineHost.IsRunning(attachedTo) || !attachedTo.active || destroyed)
-					return;
-				if (value)
-					EngineHost.Enable(this);
-				else
-					EngineHost.Disable(this);
-			}
 		}
 	}
 

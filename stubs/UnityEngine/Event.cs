@@ -18,24 +18,19 @@ namespace UnityEngine
 	{
 		None = 0,
 		Backspace = 8,
-		Return = 13,
-		Escape = 27,
-		Space = 32,
-		Plus = 43,
 		Comma = 44,
 		Minus = 45,
 		Period = 46,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
 		Equals = 61,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		A = 97, D = 100, E, F,
+		P = 112, Q, R, S,
+		U = 117, W = 119, Y = 121, Z,
 		Delete = 127,
-		KeypadMinus = 269,
-		KeypadPlus = 270,
 		UpArrow = 273,
 		DownArrow = 274,
 		RightArrow = 275,
 		LeftArrow = 276,
-		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+		F1 = 282, F2, F3, F4,
 		RightShift = 303,
 		LeftShift = 304,
 		RightControl = 305,
@@ -50,7 +45,6 @@ namespace UnityEngine
 
 		public EventType type { get; internal set; }
 
-		/// <summary>The key of a key event.</summary>
 		public KeyCode keyCode { get; internal set; }
 
 		/// <summary>The mouse position in GUI coordinates (y down from the top of the screen).</summary>

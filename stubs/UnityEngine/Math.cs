@@ -3,7 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-	/// <summary>A 2D vector.</summary>
 	public struct Vector2
 	{
 		public float x, y;
@@ -38,7 +37,6 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
 	}
 
-	/// <summary>A 3D vector.</summary>
 	public struct Vector3
 	{
 		public float x, y, z;
@@ -91,7 +89,6 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
 	}
 
-	/// <summary>A rotation.</summary>
 	public struct Quaternion
 	{
 		public float x, y, z, w;
@@ -247,11 +244,6 @@ namespace UnityEngine
 			return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z + m03, m10 * v.x + m11 * v.y + m12 * v.z + m13, m20 * v.x + m21 * v.y + m22 * v.z + m23);
 		}
 
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
 	}
 
 	/// <summary>Maths helpers in single precision.</summary>
@@ -260,12 +252,10 @@ namespace UnityEngine
 		public const float PI = 3.14159274f;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public const float Infinity = float.PositiveInfinity;
 
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Asin(float f) { return (float)Math.Asin(f); }
-		public static float Atan(float f) { return (float)Math.Atan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
@@ -332,13 +322,11 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
 	}
 
-	/// <summary>An RGBA colour.</summary>
 	public struct Color
 	{
 		public float r, g, b, a;
 
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-		public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
 
 		public static Color red { get { return new Color(1, 0, 0, 1); } }
 		public static Color green { get { return new Color(0, 1, 0, 1); } }
@@ -351,12 +339,10 @@ namespace UnityEngine
 		public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
 
-	/// <summary>Seedable pseudo random numbers.</summary>
+	/// <summary>Pseudo random numbers from a fixed seed, so runs are repeatable.</summary>
 	public static class Random
 	{
 		static System.Random generator = new System.Random(0);
-
-		public static int seed { set { generator = new System.Random(value); } }
 
 		/// <summary>A float in [min, max].</summary>
 		public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }

@@ -70,8 +70,6 @@ namespace UnityEngine
 			return ints.TryGetValue(key, out value) ? value : defaultValue;
 		}
 
-		public static int GetInt(string key) { return GetInt(key, 0); }
-
 		public static void SetInt(string key, int value)
 		{
 			Load();
@@ -94,10 +92,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1, m_Type2;
+		public Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
 	}
 
 	/// <summary>Lets a script run in the editor; nothing here.</summary>

@@ -1,6 +1,5 @@
 // A stand-in for the Unity engine: networking with a single peer, so RPCs reach only this process.
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine
@@ -21,8 +20,6 @@ namespace UnityEngine
 	/// <summary>Why the connection to the server ended.</summary>
 	public enum NetworkDisconnection
 	{
-		Disconnected = 19,
-		LostConnection = 20,
 	}
 
 	/// <summary>Marks a method that can be called through <see cref="NetworkView.RPC(string, RPCMode, object[])"/>.</summary>
@@ -69,51 +66,24 @@ namespace UnityEngine
 	public struct NetworkMessageInfo
 	{
 		internal NetworkPlayer _sender;
-		internal double _timestamp;
-		internal NetworkView _networkView;
 
 		public NetworkPlayer sender { get { return _sender; } }
-		public double timestamp { get { return _timestamp; } }
-		public NetworkView networkView { get { return _networkView; } }
 	}
 
 	/// <summary>
-	/// The values of one state update: written in order by the owner and read in the same order by
-	/// the other peers.
+	/// The values of one state update. With a single peer no state update is ever sent, so the
+	/// stand-in never makes one: these members are only what the scripts' OnSerializeNetworkView name.
 	/// </summary>
 	public class BitStream
 	{
-		private readonly List<object> _values;
-		private int _next;
-
-		/// <summary>A stream to write when <paramref name="values"/> is null, else one to read them from.</summary>
-		internal BitStream(List<object> values)
-		{
-			isWriting = values == null;
-			_values = values ?? new List<object>();
-		}
-
-		public bool isWriting { get; private set; }
+		public bool isWriting { get { return false; } }
 		public bool isReading { get { return !isWriting; } }
 
-		/// <summary>The values written so far.</summary>
-		internal List<object> Values { get { return _values; } }
-
-		public void Serialize(ref bool value) { value = Next(value); }
-		public void Serialize(ref int value) { value = Next(value); }
-		public void Serialize(ref float value) { value = Next(value); }
-		public void Serialize(ref Vector3 value) { value = Next(value); }
-		public void Serialize(ref Quaternion value) { value = Next(value); }
-
-		private T Next<T>(T value)
-		{
-			if (isWriting)
-			{
-				_values.Add(value);
-				return value;
-			}
-			return (T)_values[_next++];
-		}
+		public void Serialize(ref bool value) { }
+		public void Serialize(ref int value) { }
+		public void Serialize(ref float value) { }
+		public void Serialize(ref Vector3 value) { }
+		public void Serialize(ref Quaternion value) { }
 	}
 
 	/// <summary>The network layer: this process is the only peer.</summary>
@@ -139,7 +109,6 @@ namespace UnityEngine
 		public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat)
 		{
 			isServer = true;
-			maxConnections = connections;
 			return NetworkConnectionError.NoError;
 		}
 
@@ -210,7 +179,7 @@ namespace UnityEngine
 
 		private void Receive(string name, object[] args)
 		{
-			var info = new NetworkMessageInfo { _sender = Network.player, _timestamp = Time.time, _networkView = this };
+			var info = new NetworkMessageInfo { _sender = Network.player };
 			bool received = false;
 			foreach (MonoBehaviour script in gameObject.GetComponents<MonoBehaviour>())
 			{

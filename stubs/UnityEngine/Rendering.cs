@@ -66,7 +66,6 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A renderer of a mesh.</summary>
 	public class MeshRenderer : Renderer
 	{
 	}
@@ -78,7 +77,6 @@ namespace UnityEngine
 		public int height { get; protected set; }
 	}
 
-	/// <summary>A texture in memory.</summary>
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
@@ -130,7 +128,7 @@ namespace UnityEngine
 	/// <summary>Editor gizmos; draw nothing.</summary>
 	public static class Gizmos
 	{
-		public static Color color { get; set; } = Color.white;
+		public static Color color { set { } }
 		public static void DrawLine(Vector3 from, Vector3 to) { }
 		public static void DrawCube(Vector3 center, Vector3 size) { }
 		public static void DrawIcon(Vector3 center, string name) { }

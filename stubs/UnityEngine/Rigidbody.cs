@@ -20,7 +20,6 @@ namespace UnityEngine
 	/// <summary>How a body is drawn between steps; kept as set, it changes nothing here.</summary>
 	public enum RigidbodyInterpolation
 	{
-		None = 0,
 		Interpolate = 1
 	}
 

@@ -184,17 +184,8 @@ namespace Halfling.TreeData
 				}
 			}
 
-			Token colon = string.Empty;
-			InheritenceList inheritenceList;
-			if ((string)next == ":")
-			{
-				colon = next;
-				inheritenceList = new InheritenceList(tok, out next);
-			}
-			else
-			{
-				inheritenceList = new InheritenceList();
-			}
+			Token colon;
+			InheritenceList inheritenceList = readInheritence(tok, ref next, out colon);
 
 			if ((string)next == "{")
 				return new GroupedGroup(parent, name, insignificant1, equals, insignificant2, colon, inheritenceList, next, tok, out out1, out out2);
@@ -206,19 +197,25 @@ namespace Halfling.TreeData
 			throw new FormatException("Unexpected \"" + (string)next + "\" after \"" + (string)name + "\".");
 		}
 
-		private static INode readListed(List parent, Token next, Tokenizer tok, out Token out1, out Token out2)
+		/// <summary>
+		///  Reads the inheritance list that a ":" in next starts, leaving next on the token after it;
+		///  without a ":", an empty list and an empty colon.
+		/// </summary>
+		private static InheritenceList readInheritence(Tokenizer tok, ref Token next, out Token colon)
 		{
-			Token colon = string.Empty;
-			InheritenceList inheritenceList;
 			if ((string)next == ":")
 			{
 				colon = next;
-				inheritenceList = new InheritenceList(tok, out next);
+				return new InheritenceList(tok, out next);
 			}
-			else
-			{
-				inheritenceList = new InheritenceList();
-			}
+			colon = string.Empty;
+			return new InheritenceList();
+		}
+
+		private static INode readListed(List parent, Token next, Tokenizer tok, out Token out1, out Token out2)
+		{
+			Token colon;
+			InheritenceList inheritenceList = readInheritence(tok, ref next, out colon);
 
 			if ((string)next == "{")
 				return new ListedGroup(parent, colon, inheritenceList, next, tok, out out1, out out2);
