@@ -118,6 +118,9 @@ public class HostJobTests : IDisposable
 		Assert.Equal(Scenes.SpawnPoint0.y, ship.transform.position.y);
 		Assert.Equal(4, ship.Parts.Count);
 		Assert.True(IsEnabled("Return to Builder"));
+
+		Run("button Return to Builder");
+		Assert.Equal(4, BuilderUI.Current.Ship.Parts.Count);
 	}
 
 	[Fact]
@@ -131,6 +134,9 @@ public class HostJobTests : IDisposable
 		Assert.False(GameLogic.IsTestMode);
 		Assert.Equal(4, GameLogic.Current.PlayerShip.Parts.Count);
 		Assert.True(IsEnabled("Quit"));
+
+		Run("button Quit");
+		Assert.True(IsEnabled("Builder"));
 	}
 
 	[Fact]
