@@ -16,6 +16,8 @@ using Xunit;
 /// The library's jobs through its public calls: serializer round trips, pathfinding and the
 /// helpers.
 /// </summary>
+// RouletteWheel draws from the engine's one Random, which the engine tests use too.
+[Collection("engine")]
 public class HalflingTests
 {
 	public enum Kind { Hull, Gun, Engine }
