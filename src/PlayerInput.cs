@@ -221,7 +221,7 @@ public class PlayerInput : ShipPartComponent
 		if (_moveToParent != null)
 		{
 			//Update the _moveToParent to stay with the ship
-			Vector3 shipTrans = Ship.transform.position;
+			Vector3 shipTrans = transform.position;
 			shipTrans.z = _moveToParent.position.z;
 			_moveToParent.position = shipTrans;
 			_moveToParent.rotation = transform.rotation;

@@ -85,6 +85,17 @@ public class GameJobTests : IDisposable
 	}
 
 	[Fact]
+	public void BackFromDirectControlMovementModeHoldsTheShipWhereItIs()
+	{
+		var ship = Test("Mover", "button Engines", "button >", "world -0.5 0.5", "click left", "world 1.5 0.5", "click left",
+			"button <", "button <", "world 0.5 1.5", "click left");
+		var cockpit = ship.Parts.GetPartAt(0, 0);
+		Run("key F2", "key F1", "frames 150");
+
+		Assert.InRange(((Vector2)cockpit.transform.position - new Vector2(0.5f, 0.5f)).magnitude, 0f, 0.05f);
+	}
+
+	[Fact]
 	public void CombatDragSelectsAGunAndRightClickAimsItAtTheSpawnedEnemysPart()
 	{
 		var ship = Test("Gunner", "button Weapons", "world -0.5 0.5", "click left", "world 1.5 0.5", "click left");
