@@ -266,7 +266,7 @@ public static class Scenes
 			var turret = AddTurret<BeamTurret>(go, part, "Beam Turret Barrel");
 			turret.BeamPrefab = Beam;
 			// The beam runs along its parent's up; the turret aims along its own x.
-			var beamParent = Child(turret.gameObject, "Beam Parent", new Vector3(0.5f, 0, 0));
+			var beamParent = Child(turret.gameObject, "Beam Parent", new Vector3(0.8f, 0, 0));
 			beamParent.transform.localEulerAngles = new Vector3(0, 0, -90);
 			turret.BeamParent = beamParent.transform;
 		});
