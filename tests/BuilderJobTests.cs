@@ -10,37 +10,22 @@ using Xunit;
 /// (controls clicked by their text, clicks on world points, keys), in a scratch working directory.
 /// </summary>
 [Collection("engine")]
-public class BuilderJobTests : IDisposable
+public class BuilderJobTests : HostTest
 {
 	private const string Hint = "Use the arrow keys";
 
-	private readonly string _oldDir = Directory.GetCurrentDirectory();
-	private readonly string _dir = Path.Combine(Path.GetTempPath(), "builder-jobs-" + Guid.NewGuid().ToString("N"));
-	private readonly Commands _host;
-
 	public BuilderJobTests()
 	{
-		Directory.CreateDirectory(_dir);
-		Directory.SetCurrentDirectory(_dir);
-		Scenes.Register();
-		_host = new Commands(TextWriter.Null);
 		EngineHost.LoadLevelNow("builder");
 		Run("mouse 512 384");
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
 		// A failed test may leave keys held; later tests share the input.
 		foreach (var key in new[] { KeyCode.LeftControl, KeyCode.LeftShift, KeyCode.P, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.Equals, KeyCode.Minus })
 			Input.SetKey(key, false);
-		Directory.SetCurrentDirectory(_oldDir);
-		Directory.Delete(_dir, true);
-	}
-
-	private void Run(params string[] lines)
-	{
-		foreach (var line in lines)
-			_host.Execute(line);
+		base.Dispose();
 	}
 
 	/// <summary>
@@ -51,19 +36,9 @@ public class BuilderJobTests : IDisposable
 		Run(string.Format(CultureInfo.InvariantCulture, "world {0} {1}", column + 0.5f, row + 0.5f), "click left");
 	}
 
-	private static string Label(string prefix)
-	{
-		return GUI.Drawn.Select(c => c.Text).First(t => t != null && t.StartsWith(prefix));
-	}
-
 	private static bool Shown(string prefix)
 	{
 		return GUI.Drawn.Any(c => c.Text != null && c.Text.StartsWith(prefix));
-	}
-
-	private static bool IsEnabled(string text)
-	{
-		return GUI.Drawn.First(c => c.Text == text).Enabled;
 	}
 
 	private static ShipPart PartAt(int column, int row)

@@ -10,36 +10,8 @@ using Xunit;
 /// working directory (ship files live there).
 /// </summary>
 [Collection("engine")]
-public class GameJobTests : IDisposable
+public class GameJobTests : HostTest
 {
-	private readonly string _oldDir = Directory.GetCurrentDirectory();
-	private readonly string _dir = Path.Combine(Path.GetTempPath(), "game-jobs-" + Guid.NewGuid().ToString("N"));
-	private readonly Commands _host = new Commands(TextWriter.Null);
-
-	public GameJobTests()
-	{
-		Directory.CreateDirectory(_dir);
-		Directory.SetCurrentDirectory(_dir);
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		Directory.SetCurrentDirectory(_oldDir);
-		Directory.Delete(_dir, true);
-	}
-
-	private void Run(params string[] lines)
-	{
-		foreach (var line in lines)
-			_host.Execute(line);
-	}
-
-	private static string Label(string prefix)
-	{
-		return GUI.Drawn.Select(c => c.Text).FirstOrDefault(t => t != null && t.StartsWith(prefix));
-	}
-
 	/// <summary>
 	/// Builds a ship in the builder from a cockpit at (0,0) and the given placing commands, names
 	/// it and runs Save &amp; Test; returns the player's ship once its crew stands at their posts.

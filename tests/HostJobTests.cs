@@ -9,47 +9,12 @@ using Xunit;
 /// directory (ship files and preferences live there).
 /// </summary>
 [Collection("engine")]
-public class HostJobTests : IDisposable
+public class HostJobTests : HostTest
 {
-	private readonly string _oldDir = Directory.GetCurrentDirectory();
-	private readonly string _dir = Path.Combine(Path.GetTempPath(), "host-jobs-" + Guid.NewGuid().ToString("N"));
-	private readonly StringWriter _out = new StringWriter();
-	private readonly Commands _host;
-
-	public HostJobTests()
-	{
-		Directory.CreateDirectory(_dir);
-		Directory.SetCurrentDirectory(_dir);
-		Scenes.Register();
-		_host = new Commands(_out);
-	}
-
-	public void Dispose()
-	{
-		Directory.SetCurrentDirectory(_oldDir);
-		Directory.Delete(_dir, true);
-	}
-
-	private void Run(params string[] lines)
-	{
-		foreach (var line in lines)
-			_host.Execute(line);
-	}
-
 	private void Load(string scene)
 	{
 		EngineHost.LoadLevelNow(scene);
 		_host.Frames(2);
-	}
-
-	private static string Label(string prefix)
-	{
-		return GUI.Drawn.Select(c => c.Text).First(t => t != null && t.StartsWith(prefix));
-	}
-
-	private static bool IsEnabled(string text)
-	{
-		return GUI.Drawn.First(c => c.Text == text).Enabled;
 	}
 
 	/// <summary>
