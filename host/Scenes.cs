@@ -55,7 +55,8 @@ public static class Scenes
 	{
 		Input.SetAxis("Camera Horizontal", KeyCode.LeftArrow, KeyCode.RightArrow);
 		Input.SetAxis("Camera Vertical", KeyCode.DownArrow, KeyCode.UpArrow);
-		Input.SetAxis("Camera Zoom", KeyCode.Minus, KeyCode.Equals);
+		// The axis scales the view's size, so + (the = key) gives -1 and zooms in.
+		Input.SetAxis("Camera Zoom", KeyCode.Equals, KeyCode.Minus);
 		Input.SetButton("Follow Mode", KeyCode.F);
 		// Both sticks read the same keys, so W/S and A/D translate without turning (PlayerInput
 		// turns by the difference of the two sticks' Y).
@@ -245,6 +246,8 @@ public static class Scenes
 		Thruster = Part("Thruster", 30, (go, part) =>
 		{
 			part.LimitByType = PartLimitType.Thruster;
+			// At rotation 0 the nozzle points right (+x) and the cell beside it stays free.
+			part.ProhibitRight = 1;
 			part.Description = "Pushes the ship away from its nozzle.";
 			go.AddComponent<NetworkView>();
 			var thruster = go.AddComponent<Thruster>();
@@ -325,6 +328,10 @@ public static class Scenes
 			part.SelectionBox = Mat("Part Selection Box");
 			part.StructureMaterial = Mat(name + " Structure");
 			part.BuilderIcon = Tex(name);
+			// A trim in the ship's allegiance colour; the part's own renderer shows its damage.
+			var trim = Child(go, "Allegiance Trim", new Vector3(0, 0, -0.05f));
+			AddRenderer(trim, "Allegiance Trim");
+			trim.AddComponent<AllegianceRecolorize>().Part = part;
 			setup(go, part);
 			return go;
 		}).GetComponent<ShipPart>();
@@ -359,6 +366,7 @@ public static class Scenes
 		go.layer = 12;
 		go.AddComponent<NetworkView>();
 		go.AddComponent<Asteroid>();
+		go.AddComponent<Target>();
 		AddRenderer(go, "Asteroid");
 		// Heavy enough that a ship flying into it takes damage.
 		AddBody(go, 0.5f).mass = 100;
@@ -517,10 +525,20 @@ public static class Scenes
 			logic.Asteroids = asteroids;
 		});
 
+		// Shows the whole field: both spawn points, the black hole and the asteroids.
+		var minimap = SceneObject("Minimap Camera", go =>
+		{
+			AddCamera(go);
+			go.GetComponent<Camera>().orthographicSize = 50;
+			go.AddComponent<MinimapCamera>().ViewRectMaterial = Mat("Minimap View Rect");
+		});
+
 		SceneObject("Game UI", go =>
 		{
 			go.AddComponent<NetworkView>();
-			go.AddComponent<GameUI>().AsteroidPrefab = Asteroid;
+			var ui = go.AddComponent<GameUI>();
+			ui.AsteroidPrefab = Asteroid;
+			ui.MinimapCamera = minimap.GetComponent<MinimapCamera>();
 		});
 	}
 

@@ -107,35 +107,28 @@ public class BuilderJobTests : HostTest
 	[Fact]
 	public void PartsKeepOutOfProhibitedMargins()
 	{
-		// A thruster whose nozzle side (left) must stay clear.
-		var nozzle = EngineHost.BuildPrefab(() =>
-		{
-			var go = (GameObject)UnityEngine.Object.Instantiate(Scenes.Thruster.gameObject);
-			go.name = "Thruster";
-			go.GetComponent<ShipPart>().ProhibitLeft = 1;
-			return go;
-		}).GetComponent<ShipPart>();
-		BuilderUI.Current.PartCategories[2].Parts = new[] { nozzle };
+		// The thruster's nozzle side (right, at rotation 0) must stay clear.
 		Click(0, 0);
 
 		Run("button Engines");
-		Click(1, 0);
-		Assert.Null(PartAt(1, 0));
+		Click(-1, 0);
+		Assert.Null(PartAt(-1, 0));
 		Click(0, 1);
-		Assert.Same(nozzle, PartAt(0, 1).OriginalPrefab);
+		Assert.Same(Scenes.Thruster, PartAt(0, 1).OriginalPrefab);
 
 		Run("button Structure");
-		Click(-1, 1);
-		Assert.Null(PartAt(-1, 1));
-		Click(-1, 0);
-		Assert.NotNull(PartAt(-1, 0));
+		Click(1, 1);
+		Assert.Null(PartAt(1, 1));
+		Click(1, 0);
+		Assert.NotNull(PartAt(1, 0));
 	}
 
 	[Fact]
 	public void ThrustersStopAtTheLimit()
 	{
 		Click(0, 0);
-		Run("button Engines");
+		// Turned so that each nozzle points down, away from the next thruster.
+		Run("button Engines", "button >");
 
 		for (int column = 1; column <= 11; ++column)
 			Click(column, 0);
@@ -250,9 +243,10 @@ public class BuilderJobTests : HostTest
 		Run("drag middle 612 384 512 384");
 		Assert.InRange(camera.transform.position.x, 1f + 2.5f, 1.1f + 2.7f);
 
-		Run("hold Equals", "frames 30", "release Equals");
+		// - zooms out, + (the = key) zooms in.
+		Run("hold Minus", "frames 30", "release Minus");
 		Assert.True(camera.orthographicSize > 11f);
-		Run("hold Minus", "frames 300", "release Minus");
+		Run("hold Equals", "frames 300", "release Equals");
 		Assert.InRange(camera.orthographicSize, 2f, 2.01f);
 	}
 
@@ -264,7 +258,7 @@ public class BuilderJobTests : HostTest
 		var camera = Camera.main;
 		var controller = camera.GetComponent<CameraController>();
 
-		Run("key F", "hold Equals", "frames 300", "release Equals");
+		Run("key F", "hold Minus", "frames 300", "release Minus");
 		Assert.True(controller.FollowActive);
 		Assert.InRange(camera.transform.position.x, 0.45f, 0.55f);
 		Assert.InRange(camera.transform.position.y, 0.45f, 0.55f);

@@ -75,14 +75,31 @@ public class GameJobTests : HostTest
 		var enemy = ShipManager.AllShips.Single(s => s.Allegiance == 1);
 		Assert.Equal(new Vector3(25, 0, enemy.transform.position.z), enemy.transform.position);
 		Assert.Null(Label("Spawn Enemy"));
+		// Each part's trim shows its ship's side.
+		Assert.Equal(3, enemy.GetComponentsInChildren<AllegianceRecolorize>().Count(r => r.renderer.material.color == r.EnemyColor));
+		Assert.Equal(3, ship.GetComponentsInChildren<AllegianceRecolorize>().Count(r => r.renderer.material.color == r.FriendlyColor));
 
 		// Zoom out around the enemy to see both ships, select the right gun, right-click the
 		// enemy cockpit.
-		Run("world 12 0", "hold Equals", "frames 20", "release Equals");
+		Run("world 12 0", "hold Minus", "frames 20", "release Minus");
 		Run("key F3", "wdrag left 0.6 0.1 1.9 0.9", "world 25.5 0.5", "click right");
 
 		Assert.Same(enemy.Parts.GetPartAt(0, 0).GetTargetInfo(), ship.Parts.GetPartAt(1, 0).GetComponentInChildren<TurretBase>().ManualTarget);
 		Assert.Null(ship.Parts.GetPartAt(-1, 0).GetComponentInChildren<TurretBase>().ManualTarget);
+	}
+
+	[Fact]
+	public void RightClickOnAnAsteroidAimsTheSelectedGunAtItAndItFires()
+	{
+		var ship = Test("Gunner", "button Weapons", "world -0.5 0.5", "click left", "world 1.5 0.5", "click left");
+		var gun = ship.Parts.GetPartAt(1, 0);
+		Run("world 6.5 0.5", "key R", "key F3", "wdrag left 1.1 0.1 1.9 0.9", "world 6.5 0.5", "click right");
+
+		var asteroid = Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(Asteroid)).Cast<Asteroid>());
+		Assert.Same(asteroid.GetComponent<Target>().GetTargetInfo(), gun.GetComponentInChildren<TurretBase>().ManualTarget);
+		Assert.Null(ship.Parts.GetPartAt(-1, 0).GetComponentInChildren<TurretBase>().ManualTarget);
+		Run("frames 60");
+		Assert.True(gun.CurAmmo < gun.MaxAmmo);
 	}
 
 	[Fact]
