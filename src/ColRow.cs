@@ -5,11 +5,15 @@
  */
 using System;
 using System.Collections.Generic;
+using Halfling.Serialization;
 using UnityEngine;
 
+[AutoSerializable]
 public struct ColRow : IEquatable<ColRow>, IComparable<ColRow>
 {
+    [Serial]
     public int Column;
+    [Serial]
     public int Row;
 
     public ColRow(int column, int row)

@@ -176,6 +176,21 @@ public class GameJobTests : HostTest
 	}
 
 	[Fact]
+	public void ShipFlownIntoAnotherDamagesBoth()
+	{
+		// A 2x2 block: cockpit (0,0) and three corridors.
+		var ship = Test("Block", "button Structure", "world 1.5 0.5", "click left", "world 0.5 -0.5", "click left", "world 1.5 -0.5", "click left");
+		Run("button Spawn Enemy", "button Block", "frames 2");
+		var enemy = ShipManager.AllShips.Single(s => s.Allegiance == 1);
+
+		ship.rigidbody.velocity = new Vector3(20, 0, 0);
+		Run("frames 100");
+
+		Assert.Contains(ship.Parts, p => p.HitPoints < 1000 && p.StructurePoints < 1000);
+		Assert.Contains(enemy.Parts, p => p.HitPoints < 1000 && p.StructurePoints < 1000);
+	}
+
+	[Fact]
 	public void BlackHoleAndAsteroidsCountDownAndComeWhenTheirTimeRunsOut()
 	{
 		GameLogic.LoadShipAtFilepath = null;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Xml;
 using Halfling.Geometry.Dim2;
 using Halfling.Serialization;
 using Halfling.TreeData;
@@ -111,10 +112,18 @@ public class TreeDataTests
 	}
 
 	[Fact]
-	public void IntRectReadsFromGroupAndList()
+	public void IntRectReadsFromGroupListAndLocationWithSize()
 	{
-		TreeFile file = parse("G = { Y = 2; X = 1; Height = 4; Width = 3; } L = (1, 2, 3, 4)");
+		TreeFile file = parse("G = { Y = 2; X = 1; Height = 4; Width = 3; } L = (1, 2, 3, 4) "
+			+ "S = { Location = { Column = 1; Row = 2; } Size = { Column = 3; Row = 4; } }");
 		Assert.Equal(new IntRect(1, 2, 3, 4), Serializer.Default.TreeDeserialize<IntRect>(file, "G"));
 		Assert.Equal(new IntRect(1, 2, 3, 4), Serializer.Default.TreeDeserialize<IntRect>(file, "L"));
+		Assert.Equal(new IntRect(1, 2, 3, 4), Serializer.Default.TreeDeserialize<IntRect>(file, "S"));
+
+		var doc = new XmlDocument();
+		XmlNode rect = doc.AppendChild(doc.CreateElement("rect"));
+		Serializer.Default.XmlSerialize(rect, "Location", new ColRow(1, 2));
+		Serializer.Default.XmlSerialize(rect, "Size", new ColRow(3, 4));
+		Assert.Equal(new IntRect(1, 2, 3, 4), Serializer.Default.XmlDeserialize<IntRect>(rect));
 	}
 }

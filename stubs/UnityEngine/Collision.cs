@@ -27,10 +27,10 @@ namespace UnityEngine
 		/// <summary>The impulse the step applied to this side to resolve the contact (zero when resting).</summary>
 		public Vector3 impactForceSum { get; internal set; }
 
-		/// <summary>The other side's body object, or its collider's object when it has no body.</summary>
+		/// <summary>The object of the other side's collider (for a compound body, the child that holds it).</summary>
 		public GameObject gameObject
 		{
-			get { return rigidbody != null ? rigidbody.gameObject : otherCollider.gameObject; }
+			get { return otherCollider.gameObject; }
 		}
 	}
 }
