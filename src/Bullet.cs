@@ -127,6 +127,8 @@ public class Bullet : OrderedBehavior {
 				HitStructure.CreateExplosion(contact.point);
 				Destroy(gameObject);
 			}
+			// One collision is one hit, however many contact points it reports.
+			break;
 		}
 	}
 }

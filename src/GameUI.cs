@@ -56,7 +56,7 @@ public class GameUI : UIBase
 				networkView.RPC("InstantiateAsteroidRPC", RPCMode.All, pos, Quaternion.identity, id);
 			}
 
-			if (Input.GetKeyDown(KeyCode.Delete) || Input.GetKeyDown(KeyCode.Backspace))
+			if ((Input.GetKeyDown(KeyCode.Delete) || Input.GetKeyDown(KeyCode.Backspace)) && GameLogic.Current.PlayerShip != null)
 			{
 				// Damage or destroy part at mouse cursor.
 				PartManager parts = GameLogic.Current.PlayerShip.Parts;

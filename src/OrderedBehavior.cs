@@ -53,6 +53,12 @@ public class OrderedBehavior : MonoBehaviour
 	private OrderedEventCall[] _fixedUpdateDelegates;
 
 	/// <summary>
+	/// Set by the controller once it has run this object's Start calls; until then OnEnable queues
+	/// them again, since OnDisable withdraws them.
+	/// </summary>
+	internal bool StartCallsRun;
+
+	/// <summary>
 	/// Ordered Awake entry point; subclasses that override it must call base or they lose all
 	/// ordered calls.
 	/// </summary>
@@ -157,6 +163,13 @@ public class OrderedBehavior : MonoBehaviour
 		// Because Unity calls all of these in some order according to when the hierarchy hits us, but
 		// not according to our order, handle the case where we are loaded after the Start/Update calls are
 		// called -- though this should never happen
+		for (int i = 0; !StartCallsRun && i < _startDelegates.Length; i++)
+		{
+			if (_startDelegates[i] != null)
+			{
+				OrderedBehaviorController.Instance.RegisterStartCall(_startDelegates[i], i);
+			}
+		}
 		for (int i = 0; i < _updateDelegates.Length; i++)
 		{
 			if (_updateDelegates[i] != null)

@@ -243,7 +243,7 @@ public class OrderedBehaviorController : MonoBehaviour
 			// Start must run once before the first Update or FixedUpdate, whichever comes first;
 			// the flag stops a second run.
 			ProcessNewRegisteredCalls();
-			CallInOrder(_startCalls, true, true);
+			CallInOrder(_startCalls, true, true, true);
 			_calledStartThisFrame = true;
 		}
 	}
@@ -257,7 +257,7 @@ public class OrderedBehaviorController : MonoBehaviour
 		if (!_calledStartThisFrame)
 		{
 			ProcessNewRegisteredCalls();
-			CallInOrder(_startCalls, true, true);
+			CallInOrder(_startCalls, true, true, true);
 			_calledStartThisFrame = true;
 		}
 
@@ -275,7 +275,7 @@ public class OrderedBehaviorController : MonoBehaviour
 		if (!_calledStartThisFrame)
 		{
 			ProcessNewRegisteredCalls();
-			CallInOrder(_startCalls, true, true);
+			CallInOrder(_startCalls, true, true, true);
 			_calledStartThisFrame = true;
 		}
 
@@ -364,7 +364,6 @@ public class OrderedBehaviorController : MonoBehaviour
 	/// <param name="index">Index.</param>
 	public void UnregisterAwakeCall(OrderedEventCall call, int index)
 	{
-		// If nothing was ever registered for this event, callSets is null and indexing it throws.
 		UnregisterCall(_awakeCalls, call, index);
 	}
 
@@ -446,7 +445,7 @@ public class OrderedBehaviorController : MonoBehaviour
 	/// Calls the call sets in order.
 	/// </summary>
 	/// <param name="callSets">Call sets.</param>
-	private static void CallInOrder(HashSet<OrderedEventCallWrapper>[] callSets, bool clear = false, bool checkIfEnabled = false)
+	private static void CallInOrder(HashSet<OrderedEventCallWrapper>[] callSets, bool clear = false, bool checkIfEnabled = false, bool isStart = false)
 	{
 		if (callSets != null)
 		{
@@ -466,6 +465,9 @@ public class OrderedBehaviorController : MonoBehaviour
 						if (!checkIfEnabled || call.Target.enabled)
 						{
 							call.Call();
+							// A target whose Start calls ran does not queue them again when enabled.
+							if (isStart)
+								call.Target.StartCallsRun = true;
 						}
 					}
 				}
@@ -512,6 +514,8 @@ public class OrderedBehaviorController : MonoBehaviour
 	/// <param name="index">Index.</param>
 	private void UnregisterCall(HashSet<OrderedEventCallWrapper>[] callSets, OrderedEventCall call, int index)
 	{
-		_newRegisteredCalls.Add(new RegisteredCall(callSets[index], call, true));
+		// Nothing was ever registered for this event when the sets are not made yet.
+		if (callSets != null)
+			_newRegisteredCalls.Add(new RegisteredCall(callSets[index], call, true));
 	}
 }

@@ -193,9 +193,9 @@ public class PlayerInput : ShipPartComponent
 	}
 	private void UpdateDirectControlInput()
 	{
-		// MoveTo is assumed to exist here, which means Movement mode must have run at least once
-		// before this.
-		MoveTo.gameObject.SetActiveRecursively(false);
+		// MoveTo exists only once Movement mode has run since this component was enabled.
+		if (MoveTo != null)
+			MoveTo.gameObject.SetActiveRecursively(false);
 
 		if (Part.CanOperate)
 		{
@@ -276,6 +276,9 @@ public class PlayerInput : ShipPartComponent
 	}
 	private void UpdateShipMovement()
 	{
+		if (MoveTo == null)
+			return;
+
 		//Global offset.
 		var gOffset = (Vector2)(MoveTo.position - transform.position);
 

@@ -329,9 +329,9 @@ public class ShipPart : ShipComponent {
         HitPoints = Mathf.Min(_maxHP, HitPoints);
         StructurePoints += (int)(_maxStructure * RepairRate);
         StructurePoints = Mathf.Min(_maxStructure, StructurePoints);
-        // Only a part that was at 0 HP becomes operable again; crew count is not checked before
-        // OnCanOperate is called.
-        if (wasHitPoints <= 0) {
+        // Only a part that was at 0 HP becomes operable again, and only with its crew; one short
+        // of crew becomes operable when they arrive (AddCurrentCrew).
+        if (wasHitPoints <= 0 && CanOperate) {
             OnCanOperate();
         }
         if (HitPoints >= _maxHP && StructurePoints >= _maxStructure && !IsRepairSupplier) {

@@ -59,7 +59,7 @@ public class ThrusterController : ShipComponent {
 				Thruster t = thrusters[i];
 				Vector3 thruster_srf = srfs[i];
 				Vector3 thruster_fsrf = first ? FactorSRF(srfs[i], true) : fsrfs[i];
-				Vector3 thruster_fsrf_norm = fsrf_norm[i];
+				Vector3 thruster_fsrf_norm = first ? thruster_fsrf.normalized : fsrf_norm[i];
 				// A thruster that can move neither up nor down keeps float.MaxValue and sorts
 				// last.
 				float dist = float.MaxValue;

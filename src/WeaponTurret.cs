@@ -37,9 +37,8 @@ public class WeaponTurret : ShipPartComponent {
     transform.localEulerAngles = eulerAngles;
     
     if (_reloadTimeRemaining <= 0 && AmmoUsedPerShot <= Part.CurAmmo) {
-      // Fires only when within FireAngleThreshold degrees of the desired angle, which may be the
-      // rest angle when there is no target.
-      if (Mathf.Abs(Mathf.DeltaAngle(desiredRotation, eulerAngles.z)) <= FireAngleThreshold) {
+      // Fires only at a target, once within FireAngleThreshold degrees of the angle to it.
+      if (target != null && Mathf.Abs(Mathf.DeltaAngle(desiredRotation, eulerAngles.z)) <= FireAngleThreshold) {
         Bullet bullet = Instantiate(BulletPrefab, 
             BulletSpawn.position, 
             BulletSpawn.rotation) as Bullet;

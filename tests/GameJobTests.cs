@@ -57,6 +57,17 @@ public class GameJobTests : HostTest
 	}
 
 	[Fact]
+	public void DirectControlChosenOnTheGamesFirstFrameDrivesTheShip()
+	{
+		var ship = Test("Mover", "button Engines", "button >", "world -0.5 0.5", "click left", "world 1.5 0.5", "click left");
+		SceneLoader.LoadGame(ship.Filepath, true);
+		_host.Frames(1);
+
+		Run("key F2", "hold W", "frames 25", "release W");
+		Assert.True(GameLogic.Current.PlayerShip.rigidbody.velocity.y > 0.1f);
+	}
+
+	[Fact]
 	public void BackFromDirectControlMovementModeHoldsTheShipWhereItIs()
 	{
 		var ship = Test("Mover", "button Engines", "button >", "world -0.5 0.5", "click left", "world 1.5 0.5", "click left",

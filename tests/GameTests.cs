@@ -81,6 +81,30 @@ public class GameTests
 	}
 
 	[Fact]
+	public void StartStageWaitsForAnObjectDeactivatedBeforeItAndRunsOnce()
+	{
+		EngineHost.RegisterScene("staged", () => new GameObject("Controller").AddComponent<OrderedBehaviorController>());
+		EngineHost.LoadLevelNow("staged");
+		_host.Frames(1);
+		var prefab = EngineHost.BuildPrefab(() => new GameObject("d").AddComponent<OtherStaged>().gameObject);
+		var clone = (OtherStaged)OrderedBehavior.Instantiate(prefab.GetComponent<OtherStaged>());
+		clone.gameObject.active = false;
+		_host.Frames(1);
+		Calls.Clear();
+
+		clone.gameObject.active = true;
+		_host.Frames(1);
+		clone.gameObject.active = false;
+		clone.gameObject.active = true;
+		_host.Frames(1);
+		Assert.Equal(new[] { "Start0", "Start2" }, StagesOf(clone.name).Where(s => s.StartsWith("Start")));
+
+		// No late update was ever registered; withdrawing one is a no-op.
+		OrderedBehaviorController.Instance.UnregisterLateUpdateCall(clone.Update0, 0);
+		_host.Frames(1);
+	}
+
+	[Fact]
 	public void CollisionDamageIsTheShipsShareOfTheImpulseTimesItsFactor()
 	{
 		var constants = new GameObject("Constants").AddComponent<Constants>();

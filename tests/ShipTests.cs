@@ -110,17 +110,36 @@ public class ShipTests
 	[Fact]
 	public void RepairBayCrewRepairsADamagedPart()
 	{
-		var ship = GameShip((Scenes.Cockpit, 0, 0, 0), (Scenes.Corridor, 1, 0, 0), (Scenes.RepairBay, 2, 0, 0));
+		// The ammo bay has no crew, so it stays out of the suppliers once repaired.
+		var ship = GameShip((Scenes.Cockpit, 0, 0, 0), (Scenes.Corridor, 1, 0, 0), (Scenes.RepairBay, 2, 0, 0), (Scenes.AmmoBay, 1, 1, 0));
 		var bay = ship.Parts.GetPartAt(2, 0);
 		Crew(ship, 1, 0, bay.GetContextOrder());
 		Crew(ship, 1, 0, new RepairOrder(bay));
 		ship.networkView.RPC("OnPartDamageRPC", RPCMode.All, 0, 0, 600, 0);
+		ship.networkView.RPC("OnPartDamageRPC", RPCMode.All, 1, 1, 1000, 0);
 		Assert.Equal(400, ship.Parts.GetPartAt(0, 0).HitPoints);
 
-		_host.Frames(300);
+		_host.Frames(600);
 
 		Assert.Equal(1000, ship.Parts.GetPartAt(0, 0).HitPoints);
+		Assert.Equal(1000, ship.Parts.GetPartAt(1, 1).HitPoints);
 		Assert.Empty(ship.Parts.PartsNeedingRepairs);
+		Assert.Empty(ship.Parts.PartsSupplyingAmmo);
+	}
+
+	[Fact]
+	public void BulletOnTheSeamOfTwoCollidersHitsOnce()
+	{
+		// Column 0 is two cells high and (1,0) one, so their boxes meet at x = 1 along the bottom.
+		var ship = GameShip((Scenes.Corridor, 0, 0, 0), (Scenes.Corridor, 0, 1, 0), (Scenes.Corridor, 1, 0, 0));
+		var prefab = Scenes.BulletTurret.GetComponentInChildren<BulletTurret>().BulletPrefab;
+		var bullet = (Bullet)OrderedBehavior.Instantiate(prefab, new Vector3(1f, -0.5f, 0f), Quaternion.identity);
+		bullet.ConstantVelocity = new Vector3(0f, 5f, 0f);
+
+		_host.Frames(10);
+
+		Assert.Equal(2, ship.GetComponentsInChildren<CombinedPartCollider>().Length);
+		Assert.Equal(10, ship.Parts.Sum(p => 1000 - p.HitPoints));
 	}
 
 	[Fact]
