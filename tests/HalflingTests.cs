@@ -22,6 +22,9 @@ public class HalflingTests
 {
 	public enum Kind { Hull, Gun, Engine }
 
+	[Flags]
+	public enum Sides : byte { None = 0, Left = 1, Right = 2, Top = 4 }
+
 	[AutoSerializable]
 	public struct Part
 	{
@@ -114,6 +117,39 @@ public class HalflingTests
 		Assert.Equal(Parts, (List<Part>)Serializer.Default.XmlDeserialize(r["parts"], typeof(List<Part>)));
 		Assert.Equal(Kind.Gun, Serializer.Default.XmlDeserialize(r["kind"], typeof(Kind)));
 		Assert.Equal(Grid, (int[,])Serializer.Default.XmlDeserialize(r["grid"], typeof(int[,])));
+	}
+
+	[Fact]
+	public void NumbersAndByteFlagsReadBackUnderAnyCulture()
+	{
+		var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+		culture.NumberFormat.NegativeSign = "\u2212";
+		culture.NumberFormat.NumberDecimalSeparator = ",";
+		var old = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = culture;
+		try
+		{
+			var values = new object[] { (sbyte)-1, (short)-2, -3, -4L, -1.5m, Sides.Left | Sides.Top };
+			var doc = new XmlDocument();
+			XmlNode root = doc.AppendChild(doc.CreateElement("root"));
+			var file = new TreeFile();
+			for (int i = 0; i < values.Length; i++)
+			{
+				Serializer.Default.XmlSerialize(root.AppendChild(doc.CreateElement("v" + i)), values[i]);
+				Serializer.Default.TreeSerialize(file, "v" + i, values[i]);
+			}
+			for (int i = 0; i < values.Length; i++)
+			{
+				Assert.Equal(values[i], Serializer.Default.XmlDeserialize(root["v" + i], values[i].GetType()));
+				Assert.Equal(values[i], Serializer.Default.TreeDeserialize(file, "v" + i, values[i].GetType()));
+			}
+			// A null is refused as a failed serialization, as on the other paths.
+			Assert.Throws<SerializeException>(() => Serializer.Default.XmlSerialize(root, (object)null, typeof(Part[])));
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = old;
+		}
 	}
 
 	[Fact]
@@ -219,7 +255,8 @@ public class HalflingTests
 		Assert.True(rect.Contains(new ColRow(3, 0)));
 		Assert.False(rect.Contains(new ColRow(4, 0)));
 		Assert.Equal(new ColRow(3, 0), rect.ClampPoint(new ColRow(7, -2)));
-		Assert.Equal(new IntRect(1, 1, 3, 4), IntRect.BoundPoints(new ColRow(1, 1), new ColRow(4, 3), new ColRow(2, 5)));
+		Assert.Equal(new IntRect(1, 1, 4, 5), IntRect.BoundPoints(new ColRow(1, 1), new ColRow(4, 3), new ColRow(2, 5)));
+		Assert.True(IntRect.BoundPoints(new ColRow(4, 3)).Contains(new ColRow(4, 3)));
 		Assert.Equal(new IntRect(2, 0, 3, 1), new IntRect(5, 1, -3, -1).Regularize());
 	}
 

@@ -1691,8 +1691,8 @@ namespace Halfling.Serialization
 		{
 			// Unlike the binary and tree paths, the info is looked up by the runtime type of obj,
 			// not by the declared type. A subclass's own serializers and attributes therefore
-			// apply even when the field type is its base class.
-			SerializationInfo info = this.getSerializationInfo(obj.GetType());
+			// apply even when the field type is its base class. A null takes the declared type.
+			SerializationInfo info = this.getSerializationInfo(obj != null ? obj.GetType() : type);
 			try
 			{
 				if (pt != null)
@@ -2145,11 +2145,9 @@ namespace Halfling.Serialization
 				if (fillUninitializedObject)
 				{
 					obj = this.xmlFill(s, obj, info, node, String.Empty, forceNoOption, pt);
-					// The hook receives this instance, not the outer s, whereas the binary and
-					// tree paths pass s.
 					if (info.ImplementsAutoDeserializable)
 					{
-						(obj as IAutoDeserializable).AfterAutoDeserialize(this);
+						(obj as IAutoDeserializable).AfterAutoDeserialize(s);
 					}
 				}
 

@@ -397,7 +397,7 @@ namespace Halfling.Geometry.Dim2
                 throw new ArgumentNullException("points");
 
             // Each edge starts at the opposite extreme so the first point sets all four. For
-            // points (1,1), (4,3) and (2,5) the edges become Left 1, Right 4, Bottom 1, Top 5.
+            // points (1,1), (4,3) and (2,5) the extremes are columns 1 to 4 and rows 1 to 5.
             int left = int.MaxValue;
             int right = int.MinValue;
             int bottom = int.MaxValue;
@@ -411,10 +411,9 @@ namespace Halfling.Geometry.Dim2
                 bottom = Math.Min(point.Row, bottom);
                 top = Math.Max(point.Row, top);
             }
-            // FromEdges turns the example's extremes into X 1, Width 3, Y 1, Height 4. The edges
-            // pass through the outermost points, so those points lie on Right and Top, which the
-            // half-open Contains(ColRow) test excludes.
-            return FromEdges(left, top, right, bottom);
+            // Right and Top lie one past the outermost points, so the half-open Contains(ColRow)
+            // test holds every point: the example gives X 1, Width 4, Y 1, Height 5.
+            return FromEdges(left, top + 1, right + 1, bottom);
         }
         #endregion
         /// <summary>Compares the ColRow X,Y coordinates and  Width, Height lengths of 2 <see cref="IntRect"/>s for equality.</summary>

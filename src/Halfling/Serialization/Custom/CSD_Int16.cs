@@ -24,14 +24,12 @@ namespace Halfling.Serialization.Custom
 		
 		public void Serialize (Serializer s, XmlNode node, object obj, Type type, ProgressTracker progressTracker)
 		{
-			// The text is written with the current culture but read back with the invariant
-			// culture.
-			node.InnerXml = ((short)obj).ToString();
+			node.InnerXml = ((short)obj).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
 		}
 		
 		public void Serialize (Serializer s, TreeData.INode node, object obj, Type type, ProgressTracker progressTracker)
 		{
-			TreeData.Field.Replace(node, ((short)obj).ToString());
+			TreeData.Field.Replace(node, ((short)obj).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
 		}
 
 		public bool CanDeserialize (Serializer s, Type type) { return (type == typeof(short)); }

@@ -24,14 +24,12 @@ namespace Halfling.Serialization.Custom
 		
 		public void Serialize (Serializer s, XmlNode node, object obj, Type type, ProgressTracker progressTracker)
 		{
-			// The text is written with the current culture but read back with the invariant
-			// culture.
-			node.InnerXml = ((sbyte)obj).ToString();
+			node.InnerXml = ((sbyte)obj).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
 		}
 		
 		public void Serialize (Serializer s, TreeData.INode node, object obj, Type type, ProgressTracker progressTracker)
 		{
-			TreeData.Field.Replace(node, ((sbyte)obj).ToString());
+			TreeData.Field.Replace(node, ((sbyte)obj).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
 		}
 
 		public bool CanDeserialize (Serializer s, Type type) { return (type == typeof(sbyte)); }

@@ -26,7 +26,7 @@ namespace Halfling.Serialization.Custom {
       #region IXmlSerializer Members
 
       public void Serialize(Serializer s, System.Xml.XmlNode node, object obj, Type type, ProgressTracker progressTracker) {
-         node.InnerXml = ((decimal)obj).ToString();
+         node.InnerXml = ((decimal)obj).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
       }
 
       #endregion
@@ -34,7 +34,7 @@ namespace Halfling.Serialization.Custom {
       #region ITreeSerializer Members
 
       public void Serialize(Serializer s, Halfling.TreeData.INode node, object obj, Type type, ProgressTracker progressTracker) {
-         Field.Replace(node, ((decimal)obj).ToString());
+         Field.Replace(node, ((decimal)obj).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
       }
 
       #endregion
@@ -186,8 +186,8 @@ namespace Halfling.Serialization.Custom {
             //Flags! Store as an array of keywords.
             List<string> keywords = new List<string>();
 
-            foreach (int test in Enum.GetValues(type))
-               if ((((int)obj) & test) == test)
+            foreach (Enum test in Enum.GetValues(type))
+               if (val.HasFlag(test))
                   keywords.Add(Enum.GetName(type, test));
 
             string[] keys = keywords.ToArray();
@@ -206,8 +206,8 @@ namespace Halfling.Serialization.Custom {
             //Flags! Store as an array of keywords.
             List<string> keywords = new List<string>();
 
-            foreach (int test in Enum.GetValues(type))
-               if ((((int)obj) & test) == test)
+            foreach (Enum test in Enum.GetValues(type))
+               if (val.HasFlag(test))
                   keywords.Add(Enum.GetName(type, test));
 
             string[] keys = keywords.ToArray();
@@ -237,12 +237,12 @@ namespace Halfling.Serialization.Custom {
 
       public object Deserialize(Serializer s, System.Xml.XmlNode node, Type type, ProgressTracker progressTracker) {
          if (type.GetCustomAttributes(typeof(FlagsAttribute), true).Length > 0) {
-            int val = 0;
+            long val = 0;
 
             string[] keys = (string[])s.XmlDeserialize(node, typeof(string[]));
 
             foreach (string key in keys)
-               val |= (int)Enum.Parse(type, key);
+               val |= Convert.ToInt64(Enum.Parse(type, key));
 
             return Enum.Parse(type, val.ToString());
          } else {
@@ -256,12 +256,12 @@ namespace Halfling.Serialization.Custom {
 
       public object Deserialize(Serializer s, Halfling.TreeData.INode node, Type type, ProgressTracker progressTracker) {
          if (node is List && type.GetCustomAttributes(typeof(FlagsAttribute), true).Length > 0) {
-            int val = 0;
+            long val = 0;
 
             string[] keys = (string[])s.TreeDeserialize(node, typeof(string[]));
 
             foreach (string key in keys)
-               val |= (int)Enum.Parse(type, key);
+               val |= Convert.ToInt64(Enum.Parse(type, key));
 
             return Enum.Parse(type, val.ToString());
          } else {
