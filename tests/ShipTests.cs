@@ -119,7 +119,7 @@ public class ShipTests
 		ship.networkView.RPC("OnPartDamageRPC", RPCMode.All, 1, 1, 1000, 0);
 		Assert.Equal(400, ship.Parts.GetPartAt(0, 0).HitPoints);
 
-		_host.Frames(600);
+		_host.Frames(300);
 
 		Assert.Equal(1000, ship.Parts.GetPartAt(0, 0).HitPoints);
 		Assert.Equal(1000, ship.Parts.GetPartAt(1, 1).HitPoints);
