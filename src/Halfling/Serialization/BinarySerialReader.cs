@@ -16,15 +16,15 @@ namespace Halfling.Serialization
 		}
 		
 		/// <summary>
-		/// The id and forceNoOption arguments are not used, because binary data is read strictly in
+		/// The path and forceNoOption arguments are not used, because binary data is read strictly in
 		/// sequence.
 		/// </summary>
-		public override object Read(Serializer s, string id, Type type, bool skipCustomDeserializer, bool skipSelfDeserializer, bool forceNoOption, ProgressTracker progressTracker)
+		public override object Read(Serializer s, string path, Type type, bool skipCustomDeserializer, bool skipSelfDeserializer, bool forceNoOption, ProgressTracker progressTracker)
 		{
 			return s.BinaryDeserialize(stream, type, skipCustomDeserializer, skipSelfDeserializer, progressTracker);
 		}
 		
-		public override T Fill<T> (Serializer s, T target, string id, bool forceNoOption, ProgressTracker progressTracker)
+		public override T Fill<T> (Serializer s, T target, string path, bool forceNoOption, ProgressTracker progressTracker)
 		{
 			return s.BinaryFill<T>(target, stream, progressTracker);
 		}

@@ -18,7 +18,7 @@ namespace Halfling.Serialization
     public class AutoBinarySerializableAttribute : Attribute { }
 
     /// <summary>
-    /// Auto-serialize all fields that marked with [XMLSerial].
+    /// Auto-serialize all fields that marked with [XmlSerial].
     /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public class AutoXmlSerializableAttribute : Attribute { }

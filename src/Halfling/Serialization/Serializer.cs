@@ -28,8 +28,8 @@ namespace Halfling.Serialization {
       /// <param name="stream">The SerialReader that is handling the deserializable source.</param>
       /// <param name="progressTracker">ProgressTracker used to track deserialization progress.</param>
       public ObjectWrapper(Serializer s, SerialReader stream, ProgressTracker progressTracker) {
-         Type genericType = s.GenericDeserialize(stream, "Type", typeof(Type)) as Type;
-         this.obj = s.GenericDeserialize(stream, "Data", genericType);
+         Type type = s.GenericDeserialize(stream, "Type", typeof(Type)) as Type;
+         this.obj = s.GenericDeserialize(stream, "Data", type);
       }
 
       #region IGenericSerializable Members
@@ -134,7 +134,7 @@ namespace Halfling.Serialization {
                double progress = 0.0;
                double multiplier = 1.0;
                foreach (ProgressRatio ratio in new Stack<ProgressRatio>(ratios)) {
-                  progress += multiplier * ((double)ratio.Numerator * (double)ratio.Weight / (double)ratio.Denominator);
+                  progress += multiplier * ((double)ratio.Numerator * ratio.Weight / ratio.Denominator);
                   multiplier = multiplier / ratio.Denominator * ratio.Weight;
                }
 

@@ -453,8 +453,8 @@ namespace Halfling.Serialization
 		{
 			// ToArray copies only the bytes written, not the stream's unused capacity.
 			var strm = new MemoryStream();
-			var br = new BinaryWriter(strm);
-			this.BinarySerialize(br, obj, type, skipCustomSerializer, skipSelfSerializer, progressTracker);
+			var bw = new BinaryWriter(strm);
+			this.BinarySerialize(bw, obj, type, skipCustomSerializer, skipSelfSerializer, progressTracker);
 			return strm.ToArray();
 		}
 		#endregion
@@ -1609,13 +1609,7 @@ namespace Halfling.Serialization
 				}
 				else if (info.CanBinarySerialize)
 				{
-					try
-					{
-						this.binaryDump(s, obj, info, stream, pt);
-					}
-					finally
-					{
-					}
+					this.binaryDump(s, obj, info, stream, pt);
 				}
 				else
 				{
@@ -2504,14 +2498,14 @@ namespace Halfling.Serialization
 					}
 					if (this.hasAttribute(fi, typeof(XmlSerialAttribute)))
 					{
-						XmlSerialAttribute bsa = (XmlSerialAttribute)this.getAttribute(fi, typeof(XmlSerialAttribute));
-						if (bsa.Write)
+						XmlSerialAttribute xsa = (XmlSerialAttribute)this.getAttribute(fi, typeof(XmlSerialAttribute));
+						if (xsa.Write)
 							xmlSerialFields.Add(fsi);
 					}
 					if (this.hasAttribute(fi, typeof(TreeSerialAttribute)))
 					{
-						TreeSerialAttribute bsa = (TreeSerialAttribute)this.getAttribute(fi, typeof(TreeSerialAttribute));
-						if (bsa.Write)
+						TreeSerialAttribute tsa = (TreeSerialAttribute)this.getAttribute(fi, typeof(TreeSerialAttribute));
+						if (tsa.Write)
 							treeSerialFields.Add(fsi);
 					}
 				}
@@ -2566,14 +2560,14 @@ namespace Halfling.Serialization
 					}
 					if (this.hasAttribute(pi, typeof(XmlSerialAttribute)))
 					{
-						XmlSerialAttribute bsa = (XmlSerialAttribute)this.getAttribute(pi, typeof(XmlSerialAttribute));
-						if (bsa.Write)
+						XmlSerialAttribute xsa = (XmlSerialAttribute)this.getAttribute(pi, typeof(XmlSerialAttribute));
+						if (xsa.Write)
 							xmlSerialProperties.Add(psi);
 					}
 					if (this.hasAttribute(pi, typeof(TreeSerialAttribute)))
 					{
-						TreeSerialAttribute bsa = (TreeSerialAttribute)this.getAttribute(pi, typeof(TreeSerialAttribute));
-						if (bsa.Write)
+						TreeSerialAttribute tsa = (TreeSerialAttribute)this.getAttribute(pi, typeof(TreeSerialAttribute));
+						if (tsa.Write)
 							treeSerialProperties.Add(psi);
 					}
 				}
@@ -2677,14 +2671,14 @@ namespace Halfling.Serialization
 					}
 					if (this.hasAttribute(fi, typeof(XmlSerialAttribute)))
 					{
-						XmlSerialAttribute bsa = (XmlSerialAttribute)this.getAttribute(fi, typeof(XmlSerialAttribute));
-						if (bsa.Read)
+						XmlSerialAttribute xsa = (XmlSerialAttribute)this.getAttribute(fi, typeof(XmlSerialAttribute));
+						if (xsa.Read)
 							xmlSerialFields.Add(fdi);
 					}
 					if (this.hasAttribute(fi, typeof(TreeSerialAttribute)))
 					{
-						TreeSerialAttribute bsa = (TreeSerialAttribute)this.getAttribute(fi, typeof(TreeSerialAttribute));
-						if (bsa.Read)
+						TreeSerialAttribute tsa = (TreeSerialAttribute)this.getAttribute(fi, typeof(TreeSerialAttribute));
+						if (tsa.Read)
 							treeSerialFields.Add(fdi);
 					}
 				}
@@ -2731,14 +2725,14 @@ namespace Halfling.Serialization
 					}
 					if (this.hasAttribute(pi, typeof(XmlSerialAttribute)))
 					{
-						XmlSerialAttribute bsa = (XmlSerialAttribute)this.getAttribute(pi, typeof(XmlSerialAttribute));
-						if (bsa.Read)
+						XmlSerialAttribute xsa = (XmlSerialAttribute)this.getAttribute(pi, typeof(XmlSerialAttribute));
+						if (xsa.Read)
 							xmlSerialProperties.Add(pdi);
 					}
 					if (this.hasAttribute(pi, typeof(TreeSerialAttribute)))
 					{
-						TreeSerialAttribute bsa = (TreeSerialAttribute)this.getAttribute(pi, typeof(TreeSerialAttribute));
-						if (bsa.Read)
+						TreeSerialAttribute tsa = (TreeSerialAttribute)this.getAttribute(pi, typeof(TreeSerialAttribute));
+						if (tsa.Read)
 							treeSerialProperties.Add(pdi);
 					}
 				}
@@ -2795,13 +2789,13 @@ namespace Halfling.Serialization
 			// inherit false: only attributes declared directly on this type count.
 			return objectType.GetCustomAttributes(attribute, false).Length > 0;
 		}
-		private bool hasAttribute(FieldInfo fieldType, Type attribute)
+		private bool hasAttribute(FieldInfo field, Type attribute)
 		{
-			return fieldType.GetCustomAttributes(attribute, false).Length > 0;
+			return field.GetCustomAttributes(attribute, false).Length > 0;
 		}
-		private bool hasAttribute(PropertyInfo propType, Type attribute)
+		private bool hasAttribute(PropertyInfo property, Type attribute)
 		{
-			return propType.GetCustomAttributes(attribute, false).Length > 0;
+			return property.GetCustomAttributes(attribute, false).Length > 0;
 		}
 		private object getAttribute(Type type, Type attribute)
 		{
@@ -2809,13 +2803,13 @@ namespace Halfling.Serialization
 			// first one returned is used.
 			return type.GetCustomAttributes(attribute, false)[0];
 		}
-		private object getAttribute(FieldInfo fieldType, Type attribute)
+		private object getAttribute(FieldInfo field, Type attribute)
 		{
-			return fieldType.GetCustomAttributes(attribute, false)[0];
+			return field.GetCustomAttributes(attribute, false)[0];
 		}
-		private object getAttribute(PropertyInfo propType, Type attribute)
+		private object getAttribute(PropertyInfo property, Type attribute)
 		{
-			return propType.GetCustomAttributes(attribute, false)[0];
+			return property.GetCustomAttributes(attribute, false)[0];
 		}
 
 		/// <summary>

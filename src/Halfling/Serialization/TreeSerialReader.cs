@@ -20,14 +20,14 @@ namespace Halfling.Serialization
 			this.node = node;
 		}
 
-		public override object Read(Serializer s, string id, Type type, bool skipCustomDeserializer, bool skipSelfDeserializer, bool forceNoOption, ProgressTracker progressTracker)
+		public override object Read(Serializer s, string path, Type type, bool skipCustomDeserializer, bool skipSelfDeserializer, bool forceNoOption, ProgressTracker progressTracker)
 		{
-			return s.TreeDeserialize(node, id, type, skipCustomDeserializer, skipSelfDeserializer, forceNoOption, progressTracker);
+			return s.TreeDeserialize(node, path, type, skipCustomDeserializer, skipSelfDeserializer, forceNoOption, progressTracker);
 		}
 
-		public override T Fill<T>(Serializer s, T target, string id, bool forceNoOption, ProgressTracker progressTracker)
+		public override T Fill<T>(Serializer s, T target, string path, bool forceNoOption, ProgressTracker progressTracker)
 		{
-			return s.TreeFill(target, node, id, forceNoOption, progressTracker);
+			return s.TreeFill(target, node, path, forceNoOption, progressTracker);
 		}
 	}
 }

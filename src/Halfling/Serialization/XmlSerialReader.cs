@@ -21,14 +21,14 @@ namespace Halfling.Serialization
 			this.node = node;
 		}
 
-		public override object Read(Serializer s, string id, Type type, bool skipCustomDeserializer, bool skipSelfDeserializer, bool forceNoOption, ProgressTracker progressTracker)
+		public override object Read(Serializer s, string path, Type type, bool skipCustomDeserializer, bool skipSelfDeserializer, bool forceNoOption, ProgressTracker progressTracker)
 		{
-			return s.XmlDeserialize(node, id, type, skipCustomDeserializer, skipSelfDeserializer, forceNoOption, progressTracker);
+			return s.XmlDeserialize(node, path, type, skipCustomDeserializer, skipSelfDeserializer, forceNoOption, progressTracker);
 		}
 
-		public override T Fill<T>(Serializer s, T target, string id, bool forceNoOption, ProgressTracker progressTracker)
+		public override T Fill<T>(Serializer s, T target, string path, bool forceNoOption, ProgressTracker progressTracker)
 		{
-			return s.XmlFill(target, node, id, forceNoOption, progressTracker);
+			return s.XmlFill(target, node, path, forceNoOption, progressTracker);
 		}
 	}
 }

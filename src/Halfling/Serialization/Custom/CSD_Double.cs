@@ -64,9 +64,7 @@ namespace Halfling.Serialization.Custom
 				bool isPercent = n.EndsWith("%");
 				if (isPercent) n = n.Substring(0, n.Length - 1);
 				double f = double.Parse(n, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-				// The float literal 100.0f is widened to the double 100, so the result matches the
-				// XML path.
-				if (isPercent) f /= 100.0f;
+				if (isPercent) f /= 100.0;
 				return f;
 			}
 			else throw new DeserializeException("Cannot read double from non-Field node at path \"" + node.FullPath + "\".");

@@ -339,11 +339,11 @@ namespace Halfling.Serialization.Custom {
          for (int x = 0; x < rank; x++)
             lengths[x] = stream.ReadInt32();
 
-         int[] medians = new int[rank];
+         int[] lowerBounds = new int[rank];
          for (int x = 0; x < rank; x++)
-            medians[x] = 0;
+            lowerBounds[x] = 0;
 
-         System.Array output = System.Array.CreateInstance(type.GetElementType(), lengths, medians);
+         System.Array output = System.Array.CreateInstance(type.GetElementType(), lengths, lowerBounds);
          fillArrayRanks(output, type.GetElementType(), s, stream, new List<int>(), lengths, progressTracker);
 
          return output;
@@ -365,11 +365,11 @@ namespace Halfling.Serialization.Custom {
 
          getArrayRankSizes(node, 0, rank, lengths);
 
-         int[] medians = new int[rank];
+         int[] lowerBounds = new int[rank];
          for (int x = 0; x < rank; x++)
-            medians[x] = 0;
+            lowerBounds[x] = 0;
 
-         System.Array output = System.Array.CreateInstance(type.GetElementType(), lengths, medians);
+         System.Array output = System.Array.CreateInstance(type.GetElementType(), lengths, lowerBounds);
          fillArrayRanks(output, type.GetElementType(), s, node, new List<int>(), rank, progressTracker);
 
          return output;
@@ -395,11 +395,11 @@ namespace Halfling.Serialization.Custom {
 
          getArrayRankSizes(target, 0, rank, lengths);
 
-         int[] medians = new int[rank];
+         int[] lowerBounds = new int[rank];
          for (int x = 0; x < rank; x++)
-            medians[x] = 0;
+            lowerBounds[x] = 0;
 
-         System.Array output = System.Array.CreateInstance(type.GetElementType(), lengths, medians);
+         System.Array output = System.Array.CreateInstance(type.GetElementType(), lengths, lowerBounds);
          fillArrayRanks(output, type.GetElementType(), s, target, new List<int>(), rank, progressTracker);
 
          return output;
@@ -663,14 +663,14 @@ namespace Halfling.Serialization.Custom {
       }
 
       public void Serialize(Serializer s, SerialWriter stream, object obj, Type type, ProgressTracker progressTracker) {
-         System.Type genericType0 = type.GetGenericArguments()[0];
-         System.Type genericType1 = type.GetGenericArguments()[1];
+         System.Type keyType = type.GetGenericArguments()[0];
+         System.Type valueType = type.GetGenericArguments()[1];
 
          object key = type.GetProperty("Key").GetValue(obj, null);
          object value = type.GetProperty("Value").GetValue(obj, null);
 
-         stream.Write(s, "Key", key, genericType0, false, false, progressTracker);
-         stream.Write(s, "Value", value, genericType1, false, false, progressTracker);
+         stream.Write(s, "Key", key, keyType, false, false, progressTracker);
+         stream.Write(s, "Value", value, valueType, false, false, progressTracker);
       }
 
       public bool CanDeserialize(Serializer s, Type type) {
@@ -682,13 +682,13 @@ namespace Halfling.Serialization.Custom {
       }
 
       public object Deserialize(Serializer s, SerialReader stream, Type type, ProgressTracker progressTracker) {
-         System.Type genericType0 = type.GetGenericArguments()[0];
-         System.Type genericType1 = type.GetGenericArguments()[1];
+         System.Type keyType = type.GetGenericArguments()[0];
+         System.Type valueType = type.GetGenericArguments()[1];
 
-         object key = stream.Read(s, "Key", genericType0, false, false, false, progressTracker);
-         object value = stream.Read(s, "Value", genericType1, false, false, false, progressTracker);
+         object key = stream.Read(s, "Key", keyType, false, false, false, progressTracker);
+         object value = stream.Read(s, "Value", valueType, false, false, false, progressTracker);
 
-         object output = type.GetConstructor(new System.Type[] { genericType0, genericType1 }).Invoke(new object[] { key, value });
+         object output = type.GetConstructor(new System.Type[] { keyType, valueType }).Invoke(new object[] { key, value });
 
          return output;
       }
