@@ -24,19 +24,19 @@ namespace Halfling
 		/// <returns></returns>
 		public static string DeformatString(string s)
 		{
-			string trimStrings = s.Trim();
-			if (trimStrings.StartsWith("@\"") && trimStrings.EndsWith("\""))
+			string trimmed = s.Trim();
+			if (trimmed.StartsWith("@\"") && trimmed.EndsWith("\""))
 			{
 				// Drops the leading @ and quote and the closing quote. For @"a""b", 7 characters
 				// long, Substring(2, 4) keeps a""b, and collapsing the doubled quote gives a"b.
-				trimStrings = trimStrings.Substring(2, trimStrings.Length - 3);
-				trimStrings = trimStrings.Replace("\"\"", "\"");
-				return trimStrings;
+				trimmed = trimmed.Substring(2, trimmed.Length - 3);
+				trimmed = trimmed.Replace("\"\"", "\"");
+				return trimmed;
 			}
-			else if (trimStrings.StartsWith("\"") && trimStrings.EndsWith("\""))
+			else if (trimmed.StartsWith("\"") && trimmed.EndsWith("\""))
 			{
-				StringReader reader = new StringReader(trimStrings);
-				StringBuilder result = new StringBuilder(trimStrings.Length);
+				StringReader reader = new StringReader(trimmed);
+				StringBuilder result = new StringBuilder(trimmed.Length);
 
 				// Several quoted runs separated by whitespace are joined, so "ab" "cd" yields
 				// abcd; any other character between runs throws.
@@ -101,7 +101,7 @@ namespace Halfling
 			}
 			else
 			{
-				return trimStrings;
+				return trimmed;
 			}
 		}
 

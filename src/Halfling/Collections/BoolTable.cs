@@ -134,12 +134,11 @@ namespace Halfling.Collections
                 }
 
                 // Otherwise this index needs its own range.
-                var newRange2 = new BoolRange()
+                _ranges.Add(new BoolRange()
                 {
                     Low = index,
                     High = index
-                };
-                _ranges.Add(newRange2);
+                });
             }
             else
             {

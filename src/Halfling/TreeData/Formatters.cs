@@ -135,9 +135,9 @@ namespace Halfling.TreeData
 				{
 					// With no inheritance entries, a parent that is an empty Group or empty List
 					// gets nothing, while any other grouped parent gets a break at its indent.
-					if((node.Parent is Group) && ((Group)node.Parent).Count == 0)
+					if((node.Parent is Group) && node.Parent.Count == 0)
 						insignificant1 = string.Empty;
-					else if((node.Parent is List) && ((List)node.Parent).Count == 0)
+					else if((node.Parent is List) && node.Parent.Count == 0)
 						insignificant1 = string.Empty;
 					else 
 						insignificant1 = "\n" + tabs;

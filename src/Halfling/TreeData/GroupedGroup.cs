@@ -28,7 +28,7 @@ namespace Halfling.TreeData
 		private Token semicolon;
 
 		internal GroupedGroup(Group parent, Token name, Token insignificant1, Token equals, Token insignificant2, Token colon, InheritenceList inheritenceList, Token beginBracket, Tokenizer tok, out Token out1, out Token out2)
-			: base((Parent)parent, colon, inheritenceList, beginBracket, tok)
+			: base(parent, colon, inheritenceList, beginBracket, tok)
 		{
 			this.parent = parent;
 			if (false == (name.IsIdentifier)) { throw new Exception("Internal error: The specified name token is not an identifier."); }
@@ -77,18 +77,18 @@ namespace Halfling.TreeData
 		}
 
 		internal GroupedGroup(Group parent, BinaryReader reader)
-			: base((Parent)parent, reader)
+			: base(parent, reader)
 		{
 			this.parent = parent;
 
 			// The order must match writeToCache exactly, after the base data, or every later field
 			// is read into the wrong place.
-			this.name = (Token)reader.ReadString();
-			this.insignificant1 = (Token)reader.ReadString();
-			this.equals = (Token)reader.ReadString();
-			this.insignificant2 = (Token)reader.ReadString();
-			this.insignificant3 = (Token)reader.ReadString();
-			this.semicolon = (Token)reader.ReadString();
+			this.name = reader.ReadString();
+			this.insignificant1 = reader.ReadString();
+			this.equals = reader.ReadString();
+			this.insignificant2 = reader.ReadString();
+			this.insignificant3 = reader.ReadString();
+			this.semicolon = reader.ReadString();
 		}
 
 		#region IGroupedNodeEx
@@ -96,7 +96,7 @@ namespace Halfling.TreeData
 		bool IGroupedNodeEx.HasTerminatingSemicolon
 		{
 			get { return (string)semicolon == ";"; }
-			set { semicolon = (Token)(value ? ";" : string.Empty); }
+			set { semicolon = value ? ";" : string.Empty; }
 		}
 
 		#endregion IGroupedNodeEx
@@ -167,7 +167,7 @@ namespace Halfling.TreeData
 		internal override void setParent(Parent parent)
 		{
 			base.setParent(parent);
-			this.parent = (Group)(object)parent;
+			this.parent = (Group)parent;
 		}
 
 		internal override void writeToCache(BinaryWriter writer)

@@ -25,7 +25,7 @@ namespace Halfling.TreeData
 		private Token semicolon;
 
 		internal GroupedList(Group parent, Token name, Token insignificant1, Token equals, Token insignificant2, Token colon, InheritenceList inheritenceList, Token beginBracket, Tokenizer tok, out Token out1, out Token out2)
-			: base((Parent)parent, colon, inheritenceList, beginBracket, tok)
+			: base(parent, colon, inheritenceList, beginBracket, tok)
 		{
 			this.parent = parent;
 			if (false == (name.IsIdentifier)) { throw new Exception("Internal error: The specified name token is not an identifier."); }
@@ -78,7 +78,7 @@ namespace Halfling.TreeData
 		bool IGroupedNodeEx.HasTerminatingSemicolon
 		{
 			get { return (string)semicolon == ";"; }
-			set { semicolon = (Token)(value ? ";" : string.Empty); }
+			set { semicolon = value ? ";" : string.Empty; }
 		}
 
 		#endregion IGroupedNodeEx
@@ -149,7 +149,7 @@ namespace Halfling.TreeData
 		internal override void setParent(Parent parent)
 		{
 			base.setParent(parent);
-			this.parent = (Group)(object)parent;
+			this.parent = (Group)parent;
 		}
 
 		private void invokeNameChanged()

@@ -18,8 +18,8 @@ namespace Halfling.TreeData
         private Token insignificant1;
         private Token comma;
 
-        internal ListedList(List parent, Token colon, InheritenceList inheritenceList, Token beginBrace, TreeData.Tokenizer tok, out Token out1, out Token out2)
-            : base(parent, colon, inheritenceList, beginBrace, tok)
+        internal ListedList(List parent, Token colon, InheritenceList inheritenceList, Token beginBracket, TreeData.Tokenizer tok, out Token out1, out Token out2)
+            : base(parent, colon, inheritenceList, beginBracket, tok)
         {
             this.parent = parent;
 

@@ -148,17 +148,17 @@ namespace Halfling.Geometry.Dim2
             // is not retried with another layout.
             if (node is Group)
             {
-                Group node_ = node as Group;
+                Group group = node as Group;
                 // The raw field layout wins when a group holds keys for more than one layout. Keys
                 // are read by name, so their order within the group does not matter.
-                if (node_.Contains("X") && node_.Contains("Y") && node_.Contains("Width") && node_.Contains("Height"))
+                if (group.Contains("X") && group.Contains("Y") && group.Contains("Width") && group.Contains("Height"))
                 {
-                    X = s.TreeDeserialize<int>(node_["X"]);
-                    Y = s.TreeDeserialize<int>(node_["Y"]);
-                    Width = s.TreeDeserialize<int>(node_["Width"]);
-                    Height = s.TreeDeserialize<int>(node_["Height"]);
+                    X = s.TreeDeserialize<int>(group["X"]);
+                    Y = s.TreeDeserialize<int>(group["Y"]);
+                    Width = s.TreeDeserialize<int>(group["Width"]);
+                    Height = s.TreeDeserialize<int>(group["Height"]);
                 }
-                else if (node_.Contains("Left") && node_.Contains("Right") && node_.Contains("Top") && node_.Contains("Bottom"))
+                else if (group.Contains("Left") && group.Contains("Right") && group.Contains("Top") && group.Contains("Bottom"))
                 {
                     // Zeroed for the same reason as in the XML constructor: the edge setters read
                     // the current fields, and the struct must be fully assigned before they run.
@@ -166,12 +166,12 @@ namespace Halfling.Geometry.Dim2
                     Y = 0;
                     Width = 0;
                     Height = 0;
-                    Left = s.TreeDeserialize<int>(node_["Left"]);
-                    Right = s.TreeDeserialize<int>(node_["Right"]);
-                    Top = s.TreeDeserialize<int>(node_["Top"]);
-                    Bottom = s.TreeDeserialize<int>(node_["Bottom"]);
+                    Left = s.TreeDeserialize<int>(group["Left"]);
+                    Right = s.TreeDeserialize<int>(group["Right"]);
+                    Top = s.TreeDeserialize<int>(group["Top"]);
+                    Bottom = s.TreeDeserialize<int>(group["Bottom"]);
                 }
-                else if (node_.Contains("Location") && node_.Contains("Size"))
+                else if (group.Contains("Location") && group.Contains("Size"))
                 {
                     // Location and Size together assign all four fields, so the zeroing here only
                     // satisfies the struct's definite-assignment rule.
@@ -179,8 +179,8 @@ namespace Halfling.Geometry.Dim2
                     Y = 0;
                     Width = 0;
                     Height = 0;
-                    Location = s.TreeDeserialize<ColRow>(node_["Location"]);
-                    Size = s.TreeDeserialize<ColRow>(node_["Size"]);
+                    Location = s.TreeDeserialize<ColRow>(group["Location"]);
+                    Size = s.TreeDeserialize<ColRow>(group["Size"]);
                 }
                 else
                 {
@@ -191,11 +191,11 @@ namespace Halfling.Geometry.Dim2
             {
                 // A list is read by position, with index 0 as X, 1 as Y, 2 as Width and 3 as
                 // Height.
-                List node_ = node as List;
-                X = s.TreeDeserialize<int>(node_[0]);
-                Y = s.TreeDeserialize<int>(node_[1]);
-                Width = s.TreeDeserialize<int>(node_[2]);
-                Height = s.TreeDeserialize<int>(node_[3]);
+                List list = node as List;
+                X = s.TreeDeserialize<int>(list[0]);
+                Y = s.TreeDeserialize<int>(list[1]);
+                Width = s.TreeDeserialize<int>(list[2]);
+                Height = s.TreeDeserialize<int>(list[3]);
             }
             else
             {
