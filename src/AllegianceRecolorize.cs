@@ -13,7 +13,6 @@ public class AllegianceRecolorize : ShipPartComponent
 
     public void UpdateAllegianceColor()
     {
-        var newColor = Ship.IsLocalEnemy ? EnemyColor : FriendlyColor;
-        renderer.material.color = newColor;
+        renderer.material.color = Ship.IsLocalEnemy ? EnemyColor : FriendlyColor;
     }
 }

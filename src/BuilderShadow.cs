@@ -136,7 +136,7 @@ public class BuilderShadow : OrderedBehavior {
 		int partLimit = Constants.Global.GetPartLimit( OriginalPrefab.LimitByType );
 		// Zero or less means no limit applies to this type.
 		if( partLimit > 0 ) {
-			int currentCount = ((IEnumerable<ShipPart>)BuilderUI.Current.Ship.Parts).Count( part => part.LimitByType == OriginalPrefab.LimitByType );
+			int currentCount = BuilderUI.Current.Ship.Parts.Count( part => part.LimitByType == OriginalPrefab.LimitByType );
 			if( currentCount >= partLimit ) {
 				return false;
 			}

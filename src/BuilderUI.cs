@@ -131,10 +131,10 @@ public class BuilderUI : UIBase
 
         public override UndoRedoAction Do(BuilderUI ui)
         {
-            ShipPart partToSpawnOn = ui.Ship.Parts.GetPartAt(_partColRow);
+            ShipPart part = ui.Ship.Parts.GetPartAt(_partColRow);
             // Which person goes is the first in the list, not a specific one, so undo restores the
             // count of people, not a particular person.
-            DestroyImmediate(partToSpawnOn.CurrentPeople.First().gameObject);
+            DestroyImmediate(part.CurrentPeople.First().gameObject);
             return new AddPersonAction(_partColRow);
         }
     }

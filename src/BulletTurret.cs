@@ -42,7 +42,7 @@ public class BulletTurret : TurretBase {
 		//Incorporate ship velocity
 		Vector2 shipVelocity = Ship.rigidbody != null ? (Vector2)Ship.rigidbody.GetPointVelocity(BulletSpawn.position) : Vector2.zero;
 		
-		Vector3 bulletVelocity = (Vector3)(velocity + shipVelocity);
+		Vector3 bulletVelocity = velocity + shipVelocity;
 		
 		// The position, rotation and velocity are computed by the sender and passed in the RPC, so
 		// every client spawns the same shot.

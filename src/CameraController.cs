@@ -157,7 +157,7 @@ public class CameraController : OrderedBehavior
 
 			// The world point under the mouse is sampled before the zoom and again after it, so
 			// the zoom can be anchored at the cursor.
-			Vector3 screenCenterPrev = camera.ScreenToWorldPoint(UnityEngine.Input.mousePosition);
+			Vector3 mouseWorldPrev = camera.ScreenToWorldPoint(UnityEngine.Input.mousePosition);
 
 			// Use keyboard buttons rather than mouse scroll wheel as the wheel is used to output to the user
 			_targetZoom *= Mathf.Pow(ZoomIncrementFactor, UnityEngine.Input.GetAxisRaw("Camera Zoom"));
@@ -170,11 +170,11 @@ public class CameraController : OrderedBehavior
 				ZoomSpeed * Time.deltaTime * Mathf.Abs(camera.orthographicSize - _targetZoom)
 				);
 
-			Vector3 screenCenterNew = camera.ScreenToWorldPoint(UnityEngine.Input.mousePosition);
+			Vector3 mouseWorldNew = camera.ScreenToWorldPoint(UnityEngine.Input.mousePosition);
 
 			// Shifting by the difference keeps the same world point under the cursor after the
 			// size change.
-			transform.position += screenCenterPrev - screenCenterNew;
+			transform.position += mouseWorldPrev - mouseWorldNew;
 
 			Vector3 newCameraPosition = transform.position;
 

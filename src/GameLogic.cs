@@ -185,7 +185,7 @@ public partial class GameLogic : OrderedBehavior
 
 		ShipManager ship = (ShipManager)Instantiate(Constants.Global.EmptyShipPrefab);
 		ship.Allegiance = allegiance;
-		ship.LoadFromFile((string)path);
+		ship.LoadFromFile(path);
 		pos.z = ship.transform.position.z;
 		ship.transform.position = pos;
 
@@ -200,13 +200,13 @@ public partial class GameLogic : OrderedBehavior
 		// People standing on a part when the ship starts take its order.
 		foreach (Person person in ship.People)
 		{
-			person.StartPeople();
+			person.StartPerson();
 		}
 
 		// Send ship to clients
 		if (Network.connections.Length > 0)
 		{
-			using (StreamReader file = new StreamReader((string)path))
+			using (StreamReader file = new StreamReader(path))
 			{
 				char[] buf = new char[2048];
 				int read;

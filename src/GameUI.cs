@@ -182,10 +182,10 @@ public class GameUI : UIBase
 
 			if (Event.current.type == EventType.keyDown)
 			{
-				if ((int)Event.current.keyCode == (int)KeyCode.F1) playerInputMode = PlayerInputMode.Movement;
-				else if ((int)Event.current.keyCode == (int)KeyCode.F2) playerInputMode = PlayerInputMode.DirectControl;
-				else if ((int)Event.current.keyCode == (int)KeyCode.F3) playerInputMode = PlayerInputMode.Combat;
-				else if ((int)Event.current.keyCode == (int)KeyCode.F4) playerInputMode = PlayerInputMode.People;
+				if (Event.current.keyCode == KeyCode.F1) playerInputMode = PlayerInputMode.Movement;
+				else if (Event.current.keyCode == KeyCode.F2) playerInputMode = PlayerInputMode.DirectControl;
+				else if (Event.current.keyCode == KeyCode.F3) playerInputMode = PlayerInputMode.Combat;
+				else if (Event.current.keyCode == KeyCode.F4) playerInputMode = PlayerInputMode.People;
 			}
 
 			GameLogic.Current.PlayerShip.PlayerInput.Mode = playerInputMode;
@@ -306,7 +306,7 @@ public class GameUI : UIBase
 
 			if (GUILayout.Button(path.FilenameWithoutExtension, GUILayout.Width(125)))
 			{
-				GameLogic.Current.SpawnLocalShip((string)path, 1, 1);
+				GameLogic.Current.SpawnLocalShip(path, 1, 1);
 				_mode = UIMode.Normal;
 				_enemySpawned = true;
 			}

@@ -131,11 +131,11 @@ public class GridRenderer : MonoBehaviour
 			resolution *= ResolutionIncrementFactor;
 		}
 
-		float lowerAlpha = (float)resolution / ResolutionIncrementFactor;
-		float higherAlpha = (float)resolution;
+		float lowerResolution = (float)resolution / ResolutionIncrementFactor;
+		float higherResolution = resolution;
 		// Fades from the finer grid to the coarser one across the band: with factor 2, unitsAcross
 		// 6 and resolution 8, alpha is 1 - (6-4)/(8-4) = 0.5.
-		float alpha = Mathf.Lerp(1.0f, 0.0f, (unitsAcross - lowerAlpha) / (higherAlpha - lowerAlpha));
+		float alpha = Mathf.Lerp(1.0f, 0.0f, (unitsAcross - lowerResolution) / (higherResolution - lowerResolution));
 
 		if (resolution == 1)
 		{

@@ -12,7 +12,7 @@ public static class Layers
 	/// <summary>
 	/// Mask of every allegiance layer (28 to 31).
 	/// </summary>
-	private const int AllAllegiancesMask = -268435456;
+	public const int AllAllegiancesMask = -268435456;
 
 	/// <summary>
 	/// Mask of the layer of one allegiance.

@@ -247,7 +247,7 @@ public class Person : ShipComponent
     /// On the owning peer only, adopts the order attached to the starting part if that order
     /// accepts this person.
     /// </summary>
-    public void StartPeople()
+    public void StartPerson()
     {
         if (!networkView.isMine)
         {
@@ -629,13 +629,13 @@ public class Person : ShipComponent
             if (p != this)
             {
                 // Check if people are walking toward each other
-                TrafficDirection other1 = TrafficInfo.DirectionFromVector(_posDiff);
-                TrafficDirection other2 = TrafficInfo.DirectionFromVector(p._posDiff);
-                if (TrafficInfo.AreDirectionsCongesting(other1, other2))
+                TrafficDirection ownDirection = TrafficInfo.DirectionFromVector(_posDiff);
+                TrafficDirection otherDirection = TrafficInfo.DirectionFromVector(p._posDiff);
+                if (TrafficInfo.AreDirectionsCongesting(ownDirection, otherDirection))
                 {
-                    Vector3 a = nextPos - transform.localPosition;
-                    Vector3 b = p.transform.localPosition - transform.localPosition;
-                    float dotSign = Vector3.Dot(b, a);
+                    Vector3 toNextPos = nextPos - transform.localPosition;
+                    Vector3 toOther = p.transform.localPosition - transform.localPosition;
+                    float dotSign = Vector3.Dot(toOther, toNextPos);
                     if (dotSign > 0)
                     {
                         // Check if people are close to each other

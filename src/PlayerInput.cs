@@ -264,7 +264,7 @@ public class PlayerInput : ShipPartComponent
 
 				if (delta.sqrMagnitude > 1.0f)
 				{
-					float angle = (float)Mathf.Atan2(delta.y, delta.x);
+					float angle = Mathf.Atan2(delta.y, delta.x);
 					// Atan2 measures from the x axis, and the -90 makes the ship's local y axis
 					// point along the drag.
 					var euler = new Vector3(0, 0, (angle * Mathf.Rad2Deg) - 90);
@@ -291,20 +291,20 @@ public class PlayerInput : ShipPartComponent
 		float sinTheta = Mathf.Sin(theta);
 		var lOffset = new Vector2((gOffset.x * cosTheta) - (gOffset.y * sinTheta), (gOffset.x * sinTheta) + (gOffset.y * cosTheta));
 
-		//Local velocity.
-		var lVelocity = new Vector3(Ship.rigidbody.velocity.x, Ship.rigidbody.velocity.y, Ship.rigidbody.angularVelocity.z);
+		//Global velocity.
+		var gVelocity = new Vector3(Ship.rigidbody.velocity.x, Ship.rigidbody.velocity.y, Ship.rigidbody.angularVelocity.z);
 		// Only x and y are rotated; angular velocity about z is the same in both frames.
-		var lVelocity2 = new Vector3((lVelocity.x * cosTheta) - (lVelocity.y * sinTheta), (lVelocity.x * sinTheta) + (lVelocity.y * cosTheta), lVelocity.z);
+		var lVelocity = new Vector3((gVelocity.x * cosTheta) - (gVelocity.y * sinTheta), (gVelocity.x * sinTheta) + (gVelocity.y * cosTheta), gVelocity.z);
 
 		//Max accelerations of thrusters.
-		var maxAccel = GetAccelerations(-lVelocity2);
+		var maxAccel = GetAccelerations(-lVelocity);
 		// Distance needed to brake to zero at full thrust, v*v/(2a); v=4 and a=-2 gives 4.
 		// maxAccel opposes velocity, so its sign makes the result positive. A zero acceleration on
 		// an axis gives 0 rather than a division by zero.
-		var stopDists = new Vector2(maxAccel.x != 0 ? -(lVelocity2.x * lVelocity2.x) / (2 * maxAccel.x) : 0, maxAccel.y != 0 ? -(lVelocity2.y * lVelocity2.y) / (2 * maxAccel.y) : 0);
+		var stopDists = new Vector2(maxAccel.x != 0 ? -(lVelocity.x * lVelocity.x) / (2 * maxAccel.x) : 0, maxAccel.y != 0 ? -(lVelocity.y * lVelocity.y) / (2 * maxAccel.y) : 0);
 		// Same braking term for rotation, subtracted from the remaining angle in radians so
 		// turning eases off early.
-		float stopRotDist = gRotAngle - (maxAccel.z != 0 ? -(lVelocity2.z * lVelocity2.z) / (2 * maxAccel.z) : 0);
+		float stopRotDist = gRotAngle - (maxAccel.z != 0 ? -(lVelocity.z * lVelocity.z) / (2 * maxAccel.z) : 0);
 
 		// Target velocity grows with the distance left after braking room, so the ship slows down
 		// before it reaches MoveTo instead of overshooting it.

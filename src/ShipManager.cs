@@ -150,9 +150,9 @@ public class ShipManager : ShipComponent {
 		}
 		
 		int layer = c.gameObject.layer;
-		// Only layer 12 or the layers whose bits are set in this mask count as hits; contacts with
-		// anything else are ignored here.
-		if (layer != 12 && (1 << layer & -268435456) == 0) {
+		// Only layer 12 or the allegiance layers count as hits; contacts with anything else are
+		// ignored here.
+		if (layer != 12 && (1 << layer & Layers.AllAllegiancesMask) == 0) {
 			return;
 		}
 		

@@ -235,12 +235,12 @@ public class ShipPart : ShipComponent {
         if (CanOperate && Ship.Parts.PartsSupplyingAmmo.Count > 0) {
             // Sorting candidates by the cheap estimate first lets the loop skip exact pathfinding
             // for any supplier whose estimate already exceeds the best path found.
-            PathNode facesPathNode = new PathNode(this, true);
+            PathNode startPathNode = new PathNode(this, true);
             List<KeyValuePair<double, ShipPart>> closestParts
                 = new List<KeyValuePair<double, ShipPart>>(Ship.Parts.PartsSupplyingAmmo.Count);
             foreach (ShipPart curPart in Ship.Parts.PartsSupplyingAmmo) {
                 PathNode curPathNode = new PathNode(curPart, false);
-                double distance = Ship.Parts.EstimateDistanceBetween(facesPathNode, curPathNode);
+                double distance = Ship.Parts.EstimateDistanceBetween(startPathNode, curPathNode);
                 closestParts.Add(new KeyValuePair<double, ShipPart>(distance, curPart));
             }
             closestParts.Sort((kvp1, kvp2) => kvp1.Key.CompareTo(kvp2.Key));
@@ -254,7 +254,7 @@ public class ShipPart : ShipComponent {
                 double curDist = kvp.Key;
                 if (curDist < closestDistance) {
                     CompletedPath<PathNode> path
-                        = Ship.Parts.Pathfinder.FindShortestPath(facesPathNode, supplierPathNode, int.MaxValue);
+                        = Ship.Parts.Pathfinder.FindShortestPath(startPathNode, supplierPathNode, int.MaxValue);
                     if (path != null && path.TotalLength < closestDistance) {
                         closestPart = supplierPart;
                         closestDistance = path.TotalLength;

@@ -252,18 +252,18 @@ public abstract class TurretBase : ShipPartComponent
                 targets.Add(t.GetTargetInfo());
             }
 
-            var part = enemy.GetComponent<CombinedPartCollider>();
-            if (part != null)
+            var partCollider = enemy.GetComponent<CombinedPartCollider>();
+            if (partCollider != null)
             {
                 // One combined collider covers many grid cells; the set makes sure each part is
                 // added once even when it fills several cells.
-                foreach (var pos in part.ColRowGrid())
+                foreach (var pos in partCollider.ColRowGrid())
                 {
-                    var p = part.Ship.Parts.GetPartAt(pos);
-                    if (p != null && !_tempPartSet.Contains(p))
+                    var part = partCollider.Ship.Parts.GetPartAt(pos);
+                    if (part != null && !_tempPartSet.Contains(part))
                     {
-                        _tempPartSet.Add(p);
-                        targets.Add(p.GetTargetInfo());
+                        _tempPartSet.Add(part);
+                        targets.Add(part.GetTargetInfo());
                     }
                 }
 
