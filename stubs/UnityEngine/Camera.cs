@@ -12,9 +12,9 @@ namespace UnityEngine
 		{
 			get
 			{
-				foreach (Object o in FindObjectsOfType(typeof(Camera)))
-					if (((Camera)o).enabled && ((Camera)o).gameObject.tag == "MainCamera")
-						return (Camera)o;
+				foreach (Camera c in FindObjectsOfType(typeof(Camera)))
+					if (c.enabled && c.gameObject.tag == "MainCamera")
+						return c;
 				return null;
 			}
 		}

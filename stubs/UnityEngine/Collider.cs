@@ -57,8 +57,8 @@ namespace UnityEngine
 		{
 			Matrix4x4 m = transform.localToWorldMatrix;
 			Vector3 c = m.MultiplyPoint3x4(center);
-			float scale = MathF.Max((m.MultiplyPoint3x4(center + new Vector3(1f, 0f, 0f)) - c).magnitude,
-				MathF.Max((m.MultiplyPoint3x4(center + new Vector3(0f, 1f, 0f)) - c).magnitude, (m.MultiplyPoint3x4(center + new Vector3(0f, 0f, 1f)) - c).magnitude));
+			float scale = MathF.Max((m.MultiplyPoint3x4(center + Vector3.right) - c).magnitude,
+				MathF.Max((m.MultiplyPoint3x4(center + Vector3.up) - c).magnitude, (m.MultiplyPoint3x4(center + Vector3.forward) - c).magnitude));
 			float r = radius * scale;
 			return new Shape { Circle = true, C = c, R = r, HalfDepth = r };
 		}

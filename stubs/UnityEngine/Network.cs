@@ -24,7 +24,7 @@ namespace UnityEngine
 
 	/// <summary>Marks a method that can be called through <see cref="NetworkView.RPC(string, RPCMode, object[])"/>.</summary>
 	[AttributeUsage(AttributeTargets.Method)]
-	public sealed class RPCAttribute : Attribute
+	public sealed class RPC : Attribute
 	{
 	}
 
@@ -214,7 +214,7 @@ namespace UnityEngine
 			{
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (m.Name == name && m.IsDefined(typeof(RPCAttribute), false))
+					if (m.Name == name && m.IsDefined(typeof(RPC), false))
 						return m;
 				}
 			}

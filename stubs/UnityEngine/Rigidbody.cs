@@ -55,7 +55,7 @@ namespace UnityEngine
 		Vector3 _force, _torque;
 		Vector3 _localCenterOfMass;
 		/// <summary>Inertia per unit mass.</summary>
-		Vector3 _unitInertia = new Vector3(1f, 1f, 1f);
+		Vector3 _unitInertia = Vector3.one;
 		int _massStep = -1;
 
 		/// <summary>All rotation frozen; the same flags as in constraints.</summary>
@@ -140,7 +140,7 @@ namespace UnityEngine
 			if (total <= 0f)
 			{
 				_localCenterOfMass = Vector3.zero;
-				_unitInertia = new Vector3(1f, 1f, 1f) * (1f / 6f);
+				_unitInertia = Vector3.one * (1f / 6f);
 				return;
 			}
 			com = com * (1f / total);
@@ -189,7 +189,7 @@ namespace UnityEngine
 				angularVelocity = angularVelocity.normalized * MaxAngularVelocity;
 
 			Vector3 com = worldCenterOfMass;
-			Quaternion turn = Quaternion.Euler(0f, 0f, angularVelocity.z * dt * (180f / MathF.PI));
+			Quaternion turn = Quaternion.Euler(0f, 0f, angularVelocity.z * dt * Mathf.Rad2Deg);
 			Vector3 position = com + turn * (transform.position - com) + velocity * dt;
 			transform.rotation = turn * transform.rotation;
 			transform.position = position;
