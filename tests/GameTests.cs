@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Game classes and joins: the ordered stage calls, the collision damage rule and the layer masks.
+/// Game classes: the ordered stage calls, the collision damage rule and the layer masks.
 /// </summary>
 [Collection("engine")]
 public class GameTests

@@ -13,7 +13,7 @@ using Halfling.TreeData;
 using Xunit;
 
 /// <summary>
-/// The library's jobs through its public calls: serializer round trips, pathfinding and the
+/// The library through its public calls: serializer round trips, pathfinding and the
 /// helpers.
 /// </summary>
 // RouletteWheel draws from the engine's one Random, which the engine tests use too.

@@ -171,6 +171,6 @@ public class ShipTests
 		Assert.Equal(0f, given.z, 3);
 
 		_host.Frames(1);
-		Assert.Equal(0.5f * 0.02f, ship.rigidbody.velocity.x, 3);
+		Assert.Equal(0.5f * Time.fixedDeltaTime, ship.rigidbody.velocity.x, 3);
 	}
 }

@@ -5,12 +5,12 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The game scene's jobs (direct control, combat, people orders, damage, test tools, timers and
+/// The game scene's modes and tools (direct control, combat, people orders, damage, test tools, timers and
 /// RPCs), driven through the host's scenes and commands as a player drives them, in a scratch
 /// working directory (ship files live there).
 /// </summary>
 [Collection("engine")]
-public class GameJobTests : HostTest
+public class GameSceneTests : HostTest
 {
 	/// <summary>
 	/// Builds a ship in the builder from a cockpit at (0,0) and the given placing commands, names

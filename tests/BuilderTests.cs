@@ -6,15 +6,15 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The builder's jobs and the rules they rest on, played through the host's scenes and commands
+/// The builder's tools and the rules they rest on, played through the host's scenes and commands
 /// (controls clicked by their text, clicks on world points, keys), in a scratch working directory.
 /// </summary>
 [Collection("engine")]
-public class BuilderJobTests : HostTest
+public class BuilderTests : HostTest
 {
 	private const string Hint = "Use the arrow keys";
 
-	public BuilderJobTests()
+	public BuilderTests()
 	{
 		EngineHost.LoadLevelNow("builder");
 		Run("mouse 512 384");

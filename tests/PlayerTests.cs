@@ -5,11 +5,11 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The player's jobs, driven through the host's scenes and commands, in a scratch working
+/// What a player does, driven through the host's scenes and commands, in a scratch working
 /// directory (ship files and preferences live there).
 /// </summary>
 [Collection("engine")]
-public class HostJobTests : HostTest
+public class PlayerTests : HostTest
 {
 	private void Load(string scene)
 	{
